@@ -1,0 +1,457 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using NetToolWorks.Snmp;
+using Zenvivia.Printing;
+
+namespace App.PrinterAudit
+{
+    /// <summary>
+    /// Fills in and corrects audit values after collection; CollectAsync sets the order of the
+    /// steps.
+    /// </summary>
+    public sealed class PrinterAuditor : IAuditHandler
+    {
+        /// <summary>
+        /// Static and shared by every instance. Each array lists a total first and its parts after
+        /// it, and MasterFormat relies on that order.
+        /// </summary>
+        private static readonly Queue requiredMasterFields;
+        private Logger logger;
+
+        static PrinterAuditor()
+        {
+            requiredMasterFields = new Queue();
+            requiredMasterFields.Enqueue(new AuditField[]
+            {
+                AuditField.Supply_MaxValue,
+                AuditField.Supply_CurrentValue,
+                AuditField.Supply_PercentRemaining
+            });
+
+            requiredMasterFields.Enqueue(new AuditField[]
+            {
+                AuditField.Printer_ColorMarksRemain,
+                AuditField.Printer_ColorFullTiles,
+                AuditField.Printer_ColorHighTiles,
+                AuditField.Printer_ColorLowTiles,
+                AuditField.Printer_ColorEmptyTiles,
+                AuditField.Printer_ColorFaults
+            });
+        }
+        
+        internal PrinterAuditor(Logger log)
+        {
+            logger = log;
+        }
+
+        /// <summary>
+        /// This method calculates a missing value of the given fields by using the other values.
+        /// </summary>
+        private static void MasterFormat(PrinterAuditData auditData, AuditField[] fields)
+        {
+            // Needs every field present. Exactly one missing value is rebuilt: a null, or a single
+            // int zero when nothing is null. For example, total null with parts 40 and 60 gives
+            // 100, and total 100 with parts 0 and 60 gives 40. A result of zero or less is not
+            // written.
+            foreach (AuditField field in fields)
+            {
+                if (!auditData.HasData(field))
+                {
+                    return;
+                }
+            }
+            int nullIndex = -1;
+            uint nullCount = 0;
+            int classIndex = -1;
+            uint classCount = 0;
+            for (int i = 0; i < fields.Length; i++)
+            {
+                object var = auditData[fields[i]];
+                if (var == null)
+                {
+                    nullIndex = i;
+                    nullCount += 1u;
+                }
+                else if (Object.Equals(var, 0))
+                {
+                    classIndex = i;
+                    classCount += 1u;
+                }
+            }
+            if (nullCount == 0 && classCount == 1)
+            {
+                nullCount = classCount;
+                nullIndex = classIndex;
+            }
+            if (nullCount == 1)
+            {
+                int newValue = 0;
+                for (int i = 0; i < fields.Length; i++)
+                {
+                    if (i != nullIndex)
+                    {
+                        // Every other value is unboxed as int. Any other stored type throws and
+                        // ends the rest of CollectAsync through its catch.
+                        newValue += (int)auditData[fields[i]];
+                    }
+                }
+                int maxValue;
+                if (nullIndex == 0)
+                {
+                    maxValue = newValue;
+                }
+                else
+                {
+                    maxValue = (int)auditData[fields[0x0]] - newValue;
+                }
+                if (maxValue > 0x0)
+                {
+                    auditData[fields[nullIndex]] = maxValue;
+                }
+            }
+        }
+        
+        /// <summary>
+        /// Each block is gated on one field being present and not null. It then overwrites its
+        /// target with the converted value of the named source, which for the tile and fault blocks
+        /// is the _Color field, not the gate field.
+        /// </summary>
+        private static void EmpiricalFormat(PrinterAuditData auditData)
+        {
+            if (auditData.HasData(AuditField.Printer_No_Tile_Tiles))
+            {
+                if (auditData[AuditField.Printer_No_Tile_Tiles] != null)
+                {
+                    auditData[AuditField.Printer_ColorNoTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_No_Tile_Color_Tiles]);
+                }
+            }
+            if (auditData.HasData(AuditField.Printer_Empty_Tiles))
+            {
+                if (auditData[AuditField.Printer_Empty_Tiles] != null)
+                {
+                    auditData[AuditField.Printer_ColorEmptyTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Empty_Color_Tiles]);
+                }
+            }
+            if (auditData.HasData(AuditField.Printer_Low_Tiles))
+            {
+                if (auditData[AuditField.Printer_Low_Tiles] != null)
+                {
+                    auditData[AuditField.Printer_ColorLowTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Low_Color_Tiles]);
+                }
+            }
+            if (auditData.HasData(AuditField.Printer_Full_Tiles))
+            {
+                if (auditData[AuditField.Printer_Full_Tiles] != null)
+                {
+                    auditData[AuditField.Printer_ColorFullTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Full_Color_Tiles]);
+                }
+            }
+            if (auditData.HasData(AuditField.Printer_High_Tiles) && auditData[AuditField.Printer_High_Tiles] != null)
+            {
+                auditData[AuditField.Printer_ColorHighTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_High_Color_Tiles]);
+            }
+            if (auditData.HasData(AuditField.Printer_Faults))
+            {
+                if (auditData[AuditField.Printer_Faults] != null)
+                {
+                    auditData[AuditField.Printer_ColorFaults] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Faults_Color]);
+                }
+            }
+            if (auditData.HasData(AuditField.Printer_CleanCount))
+            {
+                if (auditData[AuditField.Printer_CleanCount] != null)
+                {
+                    auditData[AuditField.Tray_CleanCycle_Count] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_CleanCount]);
+                }
+            }
+            if (auditData.HasData(AuditField.Printer_WorkUnits) && auditData[AuditField.Printer_WorkUnits] != null)
+            {
+                auditData[AuditField.Printer_WorkUnitsPercentageRemaining] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_WorkUnits]);
+            }
+            if (auditData.HasData(AuditField.Printer_Odometer))
+            {
+                if (auditData[AuditField.Printer_Odometer] != null)
+                {
+                    auditData[AuditField.Printer_OdometerPercentageRemaining] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Odometer]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A null counts as 0, and a non-int value throws on unboxing.
+        /// </summary>
+        protected int getValue(PrinterAuditData auditData, AuditField field)
+        {
+            return (int)(auditData[field] != null ? auditData[field] : 0);
+        }
+
+        /// <summary>
+        /// A zero is not written into a null field, so untouched counters stay null. Every other
+        /// case stores the value.
+        /// </summary>
+        protected void setValue(PrinterAuditData auditData, AuditField field, int value)
+        {
+            if (auditData[field] == null)
+            {
+                if (value == 0)
+                {
+                    return;
+                }
+            }
+            auditData[field] = value;
+        }
+
+        /// <summary>
+        /// SecondaryAdd must follow the loop, because enqueuing while the queue is being enumerated
+        /// throws. Any exception is swallowed, which keeps the changes made by earlier steps and
+        /// skips the later ones.
+        /// </summary>
+        void IAuditHandler.CollectAsync(ResolveContext context, string ip, PrinterAuditData auditData, int runOption, string portHandler, string[] oids, Dictionary<PrinterManager.RuntimeDataType, byte[]> bindingsData)
+        {
+            try
+            {
+                foreach (AuditField[] fields in requiredMasterFields)
+                {
+                    MasterFormat(auditData, fields);
+                }
+
+                UpdateOffsetConsumption(auditData);
+                EmpiricalFormat(auditData);
+                this.SecondaryUpdateSdsInfo(context, ip, auditData, portHandler);
+                this.SecondaryAdd(auditData);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void SecondaryAdd(PrinterAuditData auditData)
+        {
+            // The queue is static, so this group is added on every call and is used by
+            // MasterFormat in every later CollectAsync on any instance.
+            requiredMasterFields.Enqueue(new AuditField[]
+            {
+                AuditField.Printer_TerminatedTransfer,
+                AuditField.Printer_BAndWClearPageErrors,
+                AuditField.Printer_PrintSideJamCount,
+                AuditField.Printer_FromTrayJamCount,
+                AuditField.Printer_PrintSideJamNoPageCount,
+                AuditField.Printer_RecirculatingSidePageJamCount
+            });
+
+            int val = getValue(auditData, AuditField.Printer_TerminatedTransfer);
+            int val2 = getValue(auditData, AuditField.Printer_BAndWClearPageErrors);
+            int val3 = getValue(auditData, AuditField.Printer_PrintSideJamCount);
+            int val4 = getValue(auditData, AuditField.Printer_FromTrayJamCount);
+            int val5 = getValue(auditData, AuditField.Printer_PrintSideJamNoPageCount);
+            int val6 = getValue(auditData, AuditField.Printer_RecirculatingSidePageJamCount);
+            int val7 = getValue(auditData, AuditField.Printer_TransferJamCount);
+            int val8 = getValue(auditData, AuditField.Printer_FeedshaftJamCount);
+            int val9 = getValue(auditData, AuditField.Printer_TransferDelayJams);
+            int val10 = getValue(auditData, AuditField.Printer_FuserExitJamCount);
+            int val11 = getValue(auditData, AuditField.Printer_FeederErrorJamCount);
+            int val12 = getValue(auditData, AuditField.Printer_TraySensor_Fail);
+            int val13 = getValue(auditData, AuditField.Printer_ExitSensor_Fail);
+            int val14 = getValue(auditData, AuditField.Printer_DoorSensor_Fail);
+            int val15 = getValue(auditData, AuditField.Printer_FeedshaftJamFailCount);
+            int jamPaperFailures = getValue(auditData, AuditField.Printer_JamPaperFailures);
+
+            // Each counter is checked against the sum of its parts, and val5 is a part of both the
+            // first and the second totals.
+            int total = val6 + val2 + val3 + val4 + val5;
+            int total1 = val11 + val8 + val9 + val10 + val5;
+            int total2 = jamPaperFailures + val13 + val14 + val15;
+
+            // A total below the sum of its parts that equals one of those parts is taken to report
+            // a single part and is raised to the sum. For example, total 3 with parts 2, 3, 0, 0,
+            // 0 gives 5. Total 0 with parts 0, 0, 4, 0, 0 gives 4.
+            if (val < total)
+            {
+                int value = val;
+                int[] compare = new int[]
+                {
+                    val2,
+                    val3,
+                    val4,
+                    val5,
+                    val6
+                };
+
+                if (Array.IndexOf(compare, value) >= 0)
+                {
+                    val = total;
+                }
+            }
+            if (val7 < total1)
+            {
+                int value = val7;
+                int[] compare = new int[]
+                {
+                    val11,
+                    val8,
+                    val9,
+                    val10,
+                    val5
+                };
+                if (Array.IndexOf(compare, value) >= 0)
+                {
+                    val7 = total1;
+                }
+            }
+            if (val12 < total2)
+            {
+                int value = val12;
+                int[] compare = new int[]
+                {
+                    jamPaperFailures,
+                    val13,
+                    val14,
+                    val15
+                };
+                if (Array.IndexOf(compare, value) >= 0)
+                {
+                    val12 = total2;
+                }
+            }
+            // Values are written back only when the first total equals the sum of the other two.
+            // Otherwise all three fields keep their audited values.
+            if (val == val7 + val12)
+            {
+                setValue(auditData, AuditField.Printer_TerminatedTransfer, val);
+                setValue(auditData, AuditField.Printer_TransferJamCount, val7);
+                setValue(auditData, AuditField.Printer_TraySensor_Fail, val12);
+            }
+        }
+
+        /// <summary>
+        /// Derives the new plates count from the blanket count minus 100 and the non-negative
+        /// off-tile counts. This happens only when the count is missing, the blanket count is set,
+        /// and printed or waste sheets reach 100.
+        /// </summary>
+        private static void UpdateOffsetConsumption(PrinterAuditData auditData)
+        {
+            AuditField[] fieldArray = new AuditField[]
+            {
+                AuditField.Printer_BlackOffTiles,
+                AuditField.Printer_CyanOffTiles,
+                AuditField.Printer_MagentaOffTiles,
+                AuditField.Printer_YellowOffTiles
+            };
+            if (auditData.HasData(AuditField.Printer_OffsetBlackOffTiles))
+            {
+                if (auditData.HasData(AuditField.Printer_OffsetCyanOffTiles))
+                {
+                    if (auditData.HasData(AuditField.Printer_OffsetMagentaOffTiles) || auditData.HasData(AuditField.Printer_OffsetYellowOffTiles))
+                    {
+                        if (auditData[AuditField.Printer_OffsetNewPlatesCount] == null)
+                        {
+                            if (auditData[AuditField.Printer_OffsetBlanket_Count] != null)
+                            {
+                                // && binds tighter than ||, so either sheet counter alone reaching
+                                // 100 is enough.
+                                if (auditData[AuditField.Printer_OffsetSheets_Printed] != null && (int)auditData[AuditField.Printer_OffsetSheets_Printed] >= 0x64 || auditData[AuditField.Printer_OffsetSheets_Waste] != null && (int)auditData[AuditField.Printer_OffsetSheets_Waste] >= 0x64)
+                                {
+                                    int newValue = 0x64;
+                                    foreach (AuditField field in fieldArray)
+                                    {
+                                        if (auditData.HasData(field))
+                                        {
+                                            if (auditData[field] != null)
+                                            {
+                                                // A negative off-tile count is cleared to null and
+                                                // left out of the sum.
+                                                if (auditData[field] != null && (int)auditData[field] >= 0x0)
+                                                {
+                                                    newValue += (int)auditData[field];
+                                                    continue;
+                                                }
+                                                auditData[field] = null;
+                                            }
+                                        }
+                                    }
+                                    // For example, blanket 500 with off tiles 100, 80, 70 and 50
+                                    // gives 500 - (100 + 300) = 100. A result of 0 is kept and a
+                                    // negative one becomes null.
+                                    auditData[AuditField.Printer_OffsetNewPlatesCount] = (int)auditData[AuditField.Printer_OffsetBlanket_Count] - newValue;
+                                    if ((int)auditData[AuditField.Printer_OffsetNewPlatesCount] < 0x0)
+                                    {
+                                        auditData[AuditField.Printer_OffsetNewPlatesCount] = null;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// For matching port handlers only, adds the amount by which the live service-impression
+        /// count exceeds the audited one to the page totals and the odometer.
+        /// </summary>
+        private void SecondaryUpdateSdsInfo(ResolveContext context, string host, PrinterAuditData auditData, string portHandler)
+        {
+            string sdsGetSetOid = StringTable.Lookup(5262);
+            if (portHandler.Contains(StringTable.Lookup(5317)))
+            {
+                object var = this.getOid(context, host, AuditField.Printer_MaxServiceImpressions, sdsGetSetOid);
+                if (var != null)
+                {
+                    if (auditData[AuditField.Printer_MaxServiceImpressions] != null)
+                    {
+                        int difference = (int)var - (int)auditData[AuditField.Printer_MaxServiceImpressions];
+                        // Only a positive difference is applied, and the audited
+                        // MaxServiceImpressions value itself stays as it was.
+                        if (difference > 0)
+                        {
+                            this.AddToValue(auditData, difference, AuditField.Printer_TotalPages);
+                            this.AddToValue(auditData, difference, AuditField.Printer_TotalMonoPages);
+                            this.AddToValue(auditData, difference, AuditField.Printer_TotalColorPages);
+                            // EmpiricalFormat has already copied Printer_Odometer into
+                            // Printer_OdometerPercentageRemaining, so that copy does not include
+                            // this difference.
+                            this.AddToValue(auditData, difference, AuditField.Printer_Odometer);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fields without data are left alone, and a null value becomes the offset itself. For
+        /// example, 1000 plus 25 gives 1025, and null plus 25 gives 25.
+        /// </summary>
+        private void AddToValue(PrinterAuditData auditData, int offset, AuditField field)
+        {
+            if (!auditData.HasData(field))
+            {
+                return;
+            }
+            if (auditData[field] != null)
+            {
+                auditData[field] = (int)auditData[field] + offset;
+                return;
+            }
+            auditData[field] = offset;
+        }
+
+        /// <summary>
+        /// Returns null when conversion to the type registered for fld fails, including when fld is
+        /// not in PrinterAuditData.Values. Errors from the SNMP get itself are not caught here.
+        /// </summary>
+        private object getOid(ResolveContext context, String host, AuditField fld, string oidName)
+        {
+            object retval = null;
+            SnmpVariableWrapper snmpVariable = SnmpGetter.Get(context, OidBuilder.Build(host, oidName));
+            try
+            {
+                retval = PrintingUtil.ConvertValue(SnmpValueExtractor.GetValue(snmpVariable), PrinterAuditData.SharedValueTypes[(Array.IndexOf(PrinterAuditData.Values, fld))]);
+            }
+            catch 
+            {
+            }
+            return retval;
+        }
+    }
+}

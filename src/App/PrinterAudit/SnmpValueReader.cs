@@ -1,0 +1,31 @@
+using System;
+using NetToolWorks.Snmp;
+using Zenvivia.Printing;
+
+namespace App.PrinterAudit {
+    /// <summary>
+    /// Reads one SNMP value and converts its text form. It holds no resources, so Dispose has
+    /// nothing to release.
+    /// </summary>
+    internal sealed class SnmpValueReader : ISnmpReader, IDisposable
+    {
+        public SnmpValueReader()
+        {
+        }
+
+        object ISnmpReader.Read(ResolveContext context, string host, string oid, int option)
+        {
+            string str = Convert.ToString(SnmpValueExtractor.GetValue(SnmpGetter.Get(context, OidBuilder.Build(host, oid))));
+			if (str == null)
+			{
+				throw new InvalidOperationException();
+			}
+			return ValueConverter.Convert(str, StringTable.Lookup(5235), ValueConverterOptions.Create());
+        }
+
+        void IDisposable.Dispose()
+        {
+        }
+    }
+
+}
