@@ -36,7 +36,7 @@ namespace App.PrinterAudit
         static PrinterAuditCollector()
         {
             SpecialModelNames = new string[] { Text(16828), Text(16869), Text(16910), Text(16947) };
-            ByteOrderTable = (Hashtable)PrintingUtil.LoadEmbeddedTable(PrintingUtil.EmbeddedDataResourcePrefix + Text(16990));
+            ByteOrderTable = (Hashtable)PrintingUtil.LoadEmbeddedObject(PrintingUtil.EmbeddedDataResourcePrefix + Text(16990));
         }
 
         private static int Constant(int key)
@@ -506,7 +506,7 @@ namespace App.PrinterAudit
                             SnmpVariableWrapper variable = null;
                             try
                             {
-                                variable = device.GetExact(baseOid + (index + Constant(10472)), out status);
+                                variable = device.Get(baseOid + (index + Constant(10472)), out status);
                             }
                             catch
                             {
@@ -714,9 +714,9 @@ namespace App.PrinterAudit
                 {
                     if (string.IsNullOrEmpty(page))
                     {
-                        page = WebPageReader.Download(string.Format(parts[0], device.Address.ToString()), timeout);
+                        page = PrintingUtil.GetOverHttp(string.Format(parts[0], device.Address.ToString()), timeout);
                     }
-                    string value = WebPageReader.ExtractValue(parts[1], page, rowNumber);
+                    string value = PrintingUtil.GetValueFromHpLEDM_Xml(parts[1], page, rowNumber);
                     row[field] = value;
                     return true;
                 }
@@ -1618,7 +1618,7 @@ namespace App.PrinterAudit
                 }
             }
 
-            string page = WebPageReader.Download(Text(6572) + device.Address + Text(15088), timeout);
+            string page = PrintingUtil.GetOverHttp(Text(6572) + device.Address + Text(15088), timeout);
             if (!string.IsNullOrEmpty(page))
             {
                 page = page.ToLower();

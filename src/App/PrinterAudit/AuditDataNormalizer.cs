@@ -21,7 +21,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
   	this.logger = logger;
   }
 
-  void IAuditHandler.A(ResolveContext context, string source, PrinterAuditData data, int index, string value, string[] values, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+  void IAuditHandler.Collect(ResolveContext context, string source, PrinterAuditData data, int index, string value, string[] values, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
   {
       if (data[AuditField.MPS_PrinterName] != null)
       {
@@ -39,7 +39,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
                   printerName = printerName.Split('-')[0];
               }
           }          
-          data.AddField(AuditField.AnonymizedMPS_PrinterName, printerName);
+          data[AuditField.AnonymizedMPS_PrinterName] = printerName;
           
           // && binds tighter than ||, so each field is null-checked before its own test.
           if (data[AuditField.MPS_MFPDisplayMessage] != null && data[AuditField.MPS_MFPDisplayMessage].MPS_SafeToUpper().Contains("POWER") ||
@@ -90,7 +90,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
                       {
                           printerName = scanner.Result("$0");
                           // Each stage stores its current result again under the same field.
-                          data.AddField(AuditField.AnonymizedMPS_PrinterName, printerName);
+                          data[AuditField.AnonymizedMPS_PrinterName] = printerName;
                           break;
                       }
                   }
@@ -100,7 +100,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
           {
               // The stored name ends up upper-cased as well as caret-free.
               printerName = printerName.MPS_SafeToUpper().Replace("^", "");
-              data.AddField(AuditField.AnonymizedMPS_PrinterName, printerName);
+              data[AuditField.AnonymizedMPS_PrinterName] = printerName;
           }
 
           String machineNameAnon = data[AuditField.MPS_MachineName] != null ? data[AuditField.MPS_MachineName].ToString() : null;
@@ -114,7 +114,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
             {
                 if (data[AuditField.MPS_StandardMachineName] != null)
                 {
-                    data.AddField(AuditField.AnonymizedMPS_MachineName, data[AuditField.MPS_StandardMachineName]);
+                    data[AuditField.AnonymizedMPS_MachineName] = data[AuditField.MPS_StandardMachineName];
                 }
             }
             
@@ -136,7 +136,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
                  if (hostName.Contains(replaceName))
                  {
                     hostName = hostName.Replace(replaceName, "");
-                    data.AddField(AuditField.AnonymizedMPS_HostName, hostName);
+                    data[AuditField.AnonymizedMPS_HostName] = hostName;
                     break;
                  }
               }
@@ -148,7 +148,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
           if (data[AuditField.MPS_MachineName].ToString().Contains(@"^"))
           {
               Regex machineNameSN = new Regex(@"^");
-              data.AddField(AuditField.AnonymizedMPS_MachineName, machineNameSN.Replace(data[AuditField.MPS_MachineName].ToString(), ""));               
+              data[AuditField.AnonymizedMPS_MachineName] = machineNameSN.Replace(data[AuditField.MPS_MachineName].ToString(), "");               
           }
       }
 

@@ -14,12 +14,12 @@ namespace App.PrinterAudit
         /// </summary>
         public AuditHashCalculator(PrinterAuditData first, PrinterAuditData second) 
         {
-            firstValue = AuditFieldReader.A(first, (AuditField)EmbeddedDataReader.ReadInt32(668));
-            this.secondValue = AuditFieldReader.A(first, (AuditField)EmbeddedDataReader.ReadInt32(672));
-            this.thirdValue = AuditFieldReader.A(second, (AuditField)EmbeddedDataReader.ReadInt32(676));
-            this.fourthValue = AuditFieldReader.A(second, (AuditField)EmbeddedDataReader.ReadInt32(680));
-            fifthValue = AuditFieldReader.A(second, (AuditField)EmbeddedDataReader.ReadInt32(684));
-            this.sixthValue = AuditFieldReader.A(second, (AuditField)EmbeddedDataReader.ReadInt32(688));
+            firstValue = first[(AuditField)EmbeddedDataReader.ReadInt32(668)];
+            this.secondValue = first[(AuditField)EmbeddedDataReader.ReadInt32(672)];
+            this.thirdValue = second[(AuditField)EmbeddedDataReader.ReadInt32(676)];
+            this.fourthValue = second[(AuditField)EmbeddedDataReader.ReadInt32(680)];
+            fifthValue = second[(AuditField)EmbeddedDataReader.ReadInt32(684)];
+            this.sixthValue = second[(AuditField)EmbeddedDataReader.ReadInt32(688)];
         }
 
         public string ComputeHash()

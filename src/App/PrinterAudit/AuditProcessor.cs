@@ -46,7 +46,7 @@ namespace App.PrinterAudit
         /// InjectAssertedMedia do not, so an error there stops the later passes and reaches the
         /// caller.
         /// </summary>
-        void IAuditHandler.Execute(ResolveContext c, string ns, PrinterAuditData printerAuditData, int timeToRunOutToCompleteMinutes, string hostAddress, string[] mibs, Dictionary<PrinterManager.RuntimeDataType, byte[]> mibdataDictionary)
+        void IAuditHandler.Collect(ResolveContext c, string ns, PrinterAuditData printerAuditData, int timeToRunOutToCompleteMinutes, string hostAddress, string[] mibs, Dictionary<PrinterManager.RuntimeDataType, byte[]> mibdataDictionary)
         {
             List<int> ignoreValues = GetIgnoreValues(c, ns, printerAuditData, hostAddress);
 
@@ -86,7 +86,7 @@ namespace App.PrinterAudit
                     return;
                 }
 
-                if (AuditDataUtil.Find(printerAuditData.Root, (AuditGroup)EmbeddedDataReader.ReadInt32(816), out records))
+                if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(816), out records))
                 {
                     foreach (PrinterAuditData record in records)
                     {
@@ -124,7 +124,7 @@ namespace App.PrinterAudit
             PrinterAuditData[] unaffiliatedConsumables;
             try
             {
-                if (AuditDataUtil.Find(printerAuditData.Root, (AuditGroup)EmbeddedDataReader.ReadInt32(840), out unaffiliatedConsumables))
+                if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(840), out unaffiliatedConsumables))
                 {
                     foreach (PrinterAuditData unaffiliatedConsumable in unaffiliatedConsumables)
                     {
@@ -184,7 +184,7 @@ namespace App.PrinterAudit
         private void InjectAssertedMedia(PrinterAuditData printerAuditData)
         {
             PrinterAuditData[] records;
-            if (AuditDataUtil.Find(printerAuditData.Root, (AuditGroup)EmbeddedDataReader.ReadInt32(896), out records))
+            if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(896), out records))
             {
                 for (int i = 0; i < records.Length; i++)
                 {
@@ -203,7 +203,7 @@ namespace App.PrinterAudit
         {
             PrinterAuditData[] records;
 
-            if (AuditDataUtil.Find(printerAuditData.Root, (AuditGroup)EmbeddedDataReader.ReadInt32(912), out records))
+            if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(912), out records))
             {
                 PrinterAuditDataAddressQueries mappings = new PrinterAuditDataAddressQueries();
 
@@ -251,7 +251,7 @@ namespace App.PrinterAudit
                     remainingConsumables.Remove(element);
                 }
 
-                printerAuditData.Root.Add((AuditGroup)EmbeddedDataReader.ReadInt32(940), remainingConsumables.ToArray());
+                printerAuditData.Groups.Add((AuditGroup)EmbeddedDataReader.ReadInt32(940), remainingConsumables.ToArray());
             }
         }
 
@@ -426,7 +426,7 @@ namespace App.PrinterAudit
         {
             PrinterAuditData[] records;
 
-            if (AuditDataUtil.Find(printerAuditData.Root, (AuditGroup)EmbeddedDataReader.ReadInt32(1156), out records))
+            if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(1156), out records))
             {
                 try
                 {
@@ -615,7 +615,7 @@ namespace App.PrinterAudit
                 return;
             }
 
-            if (AuditDataUtil.Find(printerAuditData.Root, (AuditGroup)EmbeddedDataReader.ReadInt32(1352), out suppliesAgents))
+            if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(1352), out suppliesAgents))
             {
                 try
                 {
@@ -843,21 +843,21 @@ namespace App.PrinterAudit
                     snmpVariableWrapper = null;
                     try
                     {
-                        snmpVariableWrapper = deviceCommCapabilities.AsynchronousGetNext(networksettings + currentAgentIndex, out snmpErrorStatus);
+                        snmpVariableWrapper = deviceCommCapabilities.GetNext(networksettings + currentAgentIndex, out snmpErrorStatus);
                     }
                     catch { }
 
                     // One retry is made with the timeout multiplied by an embedded factor. The
                     // finally restores the old timeout even if the retry throws, so later requests
                     // on the shared context keep their usual timeout.
-                    if (snmpVariableWrapper == null || snmpVariableWrapper.Value == null)
+                    if (snmpVariableWrapper == null || snmpVariableWrapper.Data == null)
                     {
                         int originalDeviceCommunicationCapabilitiesTimeout = deviceCommCapabilities.Timeout;
 
                         try
                         {
                             deviceCommCapabilities.Timeout = deviceCommCapabilities.Timeout * EmbeddedDataReader.ReadInt32(1656);
-                            snmpVariableWrapper = deviceCommCapabilities.AsynchronousGetNext(networksettings + currentAgentIndex, out snmpErrorStatus);
+                            snmpVariableWrapper = deviceCommCapabilities.GetNext(networksettings + currentAgentIndex, out snmpErrorStatus);
                         }
                         catch
                         { }
@@ -868,17 +868,17 @@ namespace App.PrinterAudit
                     }
 
                     if (snmpVariableWrapper == null ||
-                        snmpVariableWrapper.Value == null ||
-                        !Convert.ToString(snmpVariableWrapper.Name).StartsWith(tableOid))
+                        snmpVariableWrapper.Data == null ||
+                        !Convert.ToString(snmpVariableWrapper.Oid).StartsWith(tableOid))
                     {
                         break;
                     }
 
-                    currentAgentIndex = Convert.ToString(snmpVariableWrapper.Name);
+                    currentAgentIndex = Convert.ToString(snmpVariableWrapper.Oid);
 
                     // A value that is not an integer still adds the fill value, so each list
                     // position stays matched to one table row.
-                    if (int.TryParse(Convert.ToString(snmpVariableWrapper.Value), out x))
+                    if (int.TryParse(Convert.ToString(snmpVariableWrapper.Data), out x))
                     {
                         supplyIndices.Add(x);
                     }
@@ -887,11 +887,11 @@ namespace App.PrinterAudit
                         supplyIndices.Add(EmbeddedDataReader.ReadInt32(1660));
                     }
 
-                    if (snmpVariableWrapper.Value == null)
+                    if (snmpVariableWrapper.Data == null)
                     {
                         break;
                     }
-                } while (Convert.ToString(snmpVariableWrapper.Name).StartsWith(tableOid));
+                } while (Convert.ToString(snmpVariableWrapper.Oid).StartsWith(tableOid));
             }
             catch (System.Exception)
             {
@@ -909,7 +909,7 @@ namespace App.PrinterAudit
             PrinterAuditData[] agents;
             int agentIndex = 0;
 
-            if (AuditDataUtil.Find(printerAuditData.Root, (AuditGroup)EmbeddedDataReader.ReadInt32(1664), out agents))
+            if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(1664), out agents))
             {
                 string tableOid = StringTable.Lookup(2205);
                 SnmpErrorStatus snmpErrorStatus;
@@ -923,18 +923,18 @@ namespace App.PrinterAudit
                         snmpVariableWrapper = null;
                         try
                         {
-                            snmpVariableWrapper = c.AsynchronousGetNext(ns + currentOid, out snmpErrorStatus);
+                            snmpVariableWrapper = c.GetNext(ns + currentOid, out snmpErrorStatus);
                         }
                         catch { }
 
-                        if (snmpVariableWrapper == null || snmpVariableWrapper.Value == null)
+                        if (snmpVariableWrapper == null || snmpVariableWrapper.Data == null)
                         {
                             int originalTimeout = c.Timeout;
 
                             try
                             {
                                 c.Timeout = c.Timeout * EmbeddedDataReader.ReadInt32(1668);
-                                snmpVariableWrapper = c.AsynchronousGetNext(ns + currentOid, out snmpErrorStatus);
+                                snmpVariableWrapper = c.GetNext(ns + currentOid, out snmpErrorStatus);
                             }
                             catch
                             { }
@@ -945,15 +945,15 @@ namespace App.PrinterAudit
                         }
 
                         if (snmpVariableWrapper == null ||
-                            snmpVariableWrapper.Value == null ||
-                            !Convert.ToString(snmpVariableWrapper.Name).StartsWith(tableOid))
+                            snmpVariableWrapper.Data == null ||
+                            !Convert.ToString(snmpVariableWrapper.Oid).StartsWith(tableOid))
                         {
                             break;
                         }
 
-                        currentOid = Convert.ToString(snmpVariableWrapper.Name);
+                        currentOid = Convert.ToString(snmpVariableWrapper.Oid);
 
-                        if (int.TryParse(Convert.ToString(snmpVariableWrapper.Value), out agentIndex))
+                        if (int.TryParse(Convert.ToString(snmpVariableWrapper.Data), out agentIndex))
                         {
                             returnValue.Add(agentIndex);
                         }
@@ -962,11 +962,11 @@ namespace App.PrinterAudit
                             returnValue.Add(EmbeddedDataReader.ReadInt32(1672));
                         }
 
-                        if (snmpVariableWrapper.Value == null)
+                        if (snmpVariableWrapper.Data == null)
                         {
                             break;
                         }
-                    } while (Convert.ToString(snmpVariableWrapper.Name).StartsWith(tableOid));
+                    } while (Convert.ToString(snmpVariableWrapper.Oid).StartsWith(tableOid));
                 }
                 catch (System.Exception)
                 {

@@ -33,7 +33,8 @@ namespace App.PrinterAudit
             {
                 // Every consumable is processed on its own, and all exceptions are swallowed, so
                 // one bad record never stops the rest or reaches the caller.
-                PrinterAuditData[] consumables = GroupLookup.A(AuditDataOf.A(printerData), AuditGroup.PrinterConsumableData);
+                PrinterAuditData[] consumables;
+                printerData.Groups.TryGetValue(AuditGroup.PrinterConsumableData, out consumables);
                 if (consumables != null)
                 {
                     foreach (var consumableData in consumables)
@@ -50,10 +51,10 @@ namespace App.PrinterAudit
         {
             try
             {
-                if (consumableData.ContainsKey(AuditField.ConsumableTypeTag))
+                if (consumableData.HasField(AuditField.ConsumableTypeTag))
                 {
-                    if (!consumableData.ContainsKey(AuditField.ConsumableType) || !consumableData.ContainsKey(AuditField.ConsumableColor)) return;
-                    int index = (int)consumableData.GetValue(AuditField.ConsumableType);
+                    if (!consumableData.HasField(AuditField.ConsumableType) || !consumableData.HasField(AuditField.ConsumableColor)) return;
+                    int index = (int)consumableData[AuditField.ConsumableType];
                     // The level is estimated before any SNMP read. If it throws, this consumable
                     // is dropped without a network call.
                     double level = EstimateLevel(consumableData);
@@ -64,12 +65,12 @@ namespace App.PrinterAudit
                     {
                         // The marker fields are added before the cartridge lookup, so they stay on
                         // the record even if no cartridge is created.
-                        consumableData.Add(AuditField.ConsumableLevelRead, "Normalized|Adjusted");
+                        consumableData[AuditField.ConsumableLevelRead] = "Normalized|Adjusted";
                         // A capacity of -1 means the lookup failed, and the capacity field is then
                         // left unset.
                         if (capacity != -1)
                         {
-                            consumableData.Add(AuditField.ConsumableMaxCapacityRead, capacity);
+                            consumableData[AuditField.ConsumableMaxCapacityRead] = capacity;
                         }
                         var cartridge = GetOrCreateCartridge(printerData, consumableData, level, oidValue, capacity, context, oid, index);
                         if (cartridge != null)
@@ -117,12 +118,12 @@ namespace App.PrinterAudit
             scc.Phase = 1;
             scc.SccMaxCapacity = capacity;
             scc.MaxCapacity = colorCapacity;
-            scc.ConsumableLevel = (int)consumableData.GetValue(AuditField.ConsumableLevel);
+            scc.ConsumableLevel = (int)consumableData[AuditField.ConsumableLevel];
             scc.InitialLevelPercentage = level;
             scc.LevelPercentage = scc.InitialLevelPercentage;
-            if (printerData.GetValue(AuditField.TotalPageCount) != null)
+            if (printerData[AuditField.TotalPageCount] != null)
             {
-                scc.InitialPageCountTotal = (int)printerData.GetValue(AuditField.TotalPageCount);
+                scc.InitialPageCountTotal = (int)printerData[AuditField.TotalPageCount];
             }
 
             else
@@ -144,7 +145,7 @@ namespace App.PrinterAudit
             int retries = context.RetriesInt;
             try
             {
-                value = SnmpWalkGetter.A(context, oid);
+                value = context.Walk(oid);
             }
             catch
             {
@@ -156,7 +157,7 @@ namespace App.PrinterAudit
                     try
                     {
                         context.RetriesInt = retries * 2;
-                        value = context.TryGet(oid);
+                        value = context.Get(oid);
                     }
                     catch
                     {
@@ -176,7 +177,7 @@ namespace App.PrinterAudit
                     try
                     {
                         context.RetriesInt = retries * 5;
-                        value = context.TryGet(oid);
+                        value = context.Get(oid);
                     }
                     catch
                     {
@@ -189,15 +190,15 @@ namespace App.PrinterAudit
             }
             if (value != null)
             {
-                if (StringEquals2.A(oid, ".9"))
+                if (oid.StartsWith(".9", StringComparison.OrdinalIgnoreCase))
                 {
-                    string serial = SnmpValueExtractor.A(value).ToString();
+                    string serial = value.Data.ToString();
                     text = PrintingUtil.NormalizeSerialNumber(serial);
                 }
 
                 else
                 {
-                    text = SnmpValueExtractor.A(value).ToString();
+                    text = value.Data.ToString();
                 }
             }
             else
@@ -205,11 +206,11 @@ namespace App.PrinterAudit
                 // Null means all three attempts produced nothing.
                 return null;
             }
-            return StringNormalizer.A(text);
+            return text.Trim();
         }
         private void UpdateCartridge(StuffedCartridge cartridge, PrinterAuditData printerData, PrinterAuditData consumableData, double level, int modeIndex)
         {
-            int pageCount = (printerData.GetValue(AuditField.TotalPageCount) != null) ? (int)printerData.GetValue(AuditField.TotalPageCount) : 0;
+            int pageCount = (printerData[AuditField.TotalPageCount] != null) ? (int)printerData[AuditField.TotalPageCount] : 0;
             double estimated = 0.0;
             // In phase 1, each change in the scaled level moves the baseline to the current page
             // count and raw level. The phase advances only when the level stops changing and the
@@ -258,12 +259,12 @@ namespace App.PrinterAudit
                 }
             }
             // This still runs after removal, on the detached object.
-            cartridge.ConsumableLevel = (int)consumableData.GetValue(AuditField.ConsumableLevel);
+            cartridge.ConsumableLevel = (int)consumableData[AuditField.ConsumableLevel];
             // An estimate of exactly 0.0 is never written. A written value is truncated: 0.4567
             // becomes 45.
             if (estimated != 0.0)
             {
-                consumableData.Add(AuditField.ConsumableNormalizedAdjustedLevel, (int)(estimated * 100));
+                consumableData[AuditField.ConsumableNormalizedAdjustedLevel] = (int)(estimated * 100);
             }
         }
         private bool HasPassedThreshold(StuffedCartridge cartridge, int pageCount, int modeIndex)
@@ -289,9 +290,9 @@ namespace App.PrinterAudit
         {
             // The percent field wins when present and is only divided, not range-checked: 45 gives
             // 0.45, and 150 gives 1.5.
-            if (consumableData.GetValue(AuditField.ConsumableLevelPercent) != null)
+            if (consumableData[AuditField.ConsumableLevelPercent] != null)
             {
-                object value = consumableData.GetValue(AuditField.ConsumableLevelPercent);
+                object value = consumableData[AuditField.ConsumableLevelPercent];
                 double percent = (double)Convert.ChangeType(value, typeof(double));
                 return percent / 100.0;
             }
@@ -299,7 +300,7 @@ namespace App.PrinterAudit
             {
                 // The ratio is used only within [0, 1]. HasNormalizedLevel has already ensured the
                 // divisor is positive.
-                double ratio = Convert.ToDouble(consumableData.GetValue(AuditField.ConsumableNormalizedAdjustedLevel)) / (int)consumableData.GetValue(AuditField.ConsumableMaxCapacity);
+                double ratio = Convert.ToDouble(consumableData[AuditField.ConsumableNormalizedAdjustedLevel]) / (int)consumableData[AuditField.ConsumableMaxCapacity];
                 if (ratio >= 0.0)
                 {
                     if (ratio <= 1.0)
@@ -314,12 +315,12 @@ namespace App.PrinterAudit
         }
         private static bool HasNormalizedLevel(PrinterAuditData consumableData)
         {
-            if (consumableData.GetValue(AuditField.ConsumableNormalizedAdjustedLevel) != null)
+            if (consumableData[AuditField.ConsumableNormalizedAdjustedLevel] != null)
             {
-                if (consumableData.GetValue(AuditField.ConsumableMaxCapacity) != null)
+                if (consumableData[AuditField.ConsumableMaxCapacity] != null)
                 {
-                    int normalizedLevel = (int)consumableData.GetValue(AuditField.ConsumableNormalizedAdjustedLevel);
-                    int maxCapacity = (int)consumableData.GetValue(AuditField.ConsumableMaxCapacity);
+                    int normalizedLevel = (int)consumableData[AuditField.ConsumableNormalizedAdjustedLevel];
+                    int maxCapacity = (int)consumableData[AuditField.ConsumableMaxCapacity];
                     if (normalizedLevel >= 0)
                     {
                         return maxCapacity > 0;
@@ -372,9 +373,9 @@ namespace App.PrinterAudit
             {
                 // A missing field makes ToString throw, which returns false, so all three fields
                 // are required.
-                string printerValue = printerData.GetValue(AuditField.ConsumableLevel).ToString();
-                string name = consumableData.GetValue(AuditField.ConsumableName).ToString();
-                string maxCapacity = consumableData.GetValue(AuditField.ConsumableMaxCapacity).ToString();
+                string printerValue = printerData[AuditField.ConsumableLevel].ToString();
+                string name = consumableData[AuditField.ConsumableName].ToString();
+                string maxCapacity = consumableData[AuditField.ConsumableMaxCapacity].ToString();
                 // Only non-storage OIDs need a known capacity and a model-table match.
                 if (!IsStorageDeviceOid(oidValue))
                 {
@@ -391,7 +392,7 @@ namespace App.PrinterAudit
         {
             if (oidValue != null)
             {
-                if (StringEquals2.A(oidValue, ".storageDevices"))
+                if (oidValue.StartsWith(".storageDevices", StringComparison.OrdinalIgnoreCase))
                 {
                     // The length check guarantees GetCapacity can take the last three characters
                     // without Substring throwing.
@@ -406,7 +407,7 @@ namespace App.PrinterAudit
             {
                 // A capacity that is not an integer returns false through the catch.
                 long number = long.Parse(capacity);
-                if (StringEquals2.A(number.ToString(StringTable.Lookup(341)), StringTable.Lookup(344)) && this.FindModel(name) != null)
+                if (number.ToString(StringTable.Lookup(341)).StartsWith(StringTable.Lookup(344), StringComparison.OrdinalIgnoreCase) && this.FindModel(name) != null)
                 {
                     return true;
                 }
@@ -432,7 +433,7 @@ namespace App.PrinterAudit
             }
             foreach (string key in models.Keys)
             {
-                if (StringEquals2.A(name, key))
+                if (name.StartsWith(key, StringComparison.OrdinalIgnoreCase))
                 {
                     return models[key];
                 }
@@ -453,7 +454,7 @@ namespace App.PrinterAudit
                     string digits = this.DecodeDigits(code);
                     return int.Parse(digits) * 1000;
                 }
-                CartridgeModelInfo model = FindModel(consumableData.GetValue(AuditField.ConsumableName).ToString());
+                CartridgeModelInfo model = FindModel(consumableData[AuditField.ConsumableName].ToString());
                 if (model != null)
                 {
                     return model.ColorNodeCount;
@@ -475,14 +476,14 @@ namespace App.PrinterAudit
                 {
                     // Outside modes 15 and 18, this field must hold a boxed int; otherwise the
                     // catch returns -1.
-                    return (int)consumableData.GetValue(AuditField.BWS1ColorTotalCapacity);
+                    return (int)consumableData[AuditField.BWS1ColorTotalCapacity];
                 }
-                CartridgeModelInfo model = FindModel(consumableData.GetValue(AuditField.ConsumableName).ToString());
+                CartridgeModelInfo model = FindModel(consumableData[AuditField.ConsumableName].ToString());
                 if (model != null)
                 {
                     return model.NodeCount;
                 }
-                logger.Warn("Skipping scc mode: no matching consumable found for " + consumableData.GetValue(AuditField.ConsumableName).ToString());
+                logger.Warn("Skipping scc mode: no matching consumable found for " + consumableData[AuditField.ConsumableName].ToString());
                 return -1;
             }
             catch (Exception)

@@ -11,13 +11,13 @@ namespace App.PrinterAudit
         {
             this.logger = logger;
         }
-        void IAuditHandler.A(ResolveContext context, string oid, PrinterAuditData auditData, int index, string model, string[] codes, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+        void IAuditHandler.Collect(ResolveContext context, string oid, PrinterAuditData auditData, int index, string model, string[] codes, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
             // The audit record is only touched when the verification check reports a failure;
             // otherwise this handler leaves it exactly as received.
             if (HasVerificationFailure(runtimeData))
             {
-                DiagnosticLogWriter.A(logger, "Verification failure in Stuffed Cartridge Processor");
+                logger.Warn("Verification failure in Stuffed Cartridge Processor");
                 ReconcileCounters(auditData);
             }
         }
@@ -25,39 +25,39 @@ namespace App.PrinterAudit
         {
             if (auditData != null)
             {
-                if (AuditFieldPresence.A(auditData, AuditField.PrinterModel))
+                if (auditData.HasField(AuditField.PrinterModel))
                 {
-                    if (AuditFieldPresence.A(auditData, AuditField.SerialNumber))
+                    if (auditData.HasField(AuditField.SerialNumber))
                     {
-                        if (AuditFieldPresence.A(auditData, AuditField.TotalPageCount))
+                        if (auditData.HasField(AuditField.TotalPageCount))
                         {
                             // Missing counters count as 0. Each value must be a boxed int, because
                             // unboxing any other numeric type throws.
-                            int copyCount = AuditFieldReader.A(auditData, AuditField.BWS1CopyPageCounter) != null ? (int)AuditFieldReader.A(auditData, AuditField.BWS1CopyPageCounter) : 0;
-                            int scanCount = AuditFieldReader.A(auditData, AuditField.BWS1ScanPageCounter) != null ? (int)AuditFieldReader.A(auditData, AuditField.BWS1ScanPageCounter) : 0;
-                            int faxCount = AuditFieldReader.A(auditData, AuditField.BWS1FaxPageCounter) != null ? (int)AuditFieldReader.A(auditData, AuditField.BWS1FaxPageCounter) : 0;
+                            int copyCount = auditData[AuditField.BWS1CopyPageCounter] != null ? (int)auditData[AuditField.BWS1CopyPageCounter] : 0;
+                            int scanCount = auditData[AuditField.BWS1ScanPageCounter] != null ? (int)auditData[AuditField.BWS1ScanPageCounter] : 0;
+                            int faxCount = auditData[AuditField.BWS1FaxPageCounter] != null ? (int)auditData[AuditField.BWS1FaxPageCounter] : 0;
                             int total = copyCount + scanCount + faxCount;
                             // The sum is written to the result field only when it differs from the
                             // stored adder. With copy 100, scan 20, fax 5 and a stored 130, it
                             // writes 125. If there is no stored adder, nothing is written.
-                            if (AuditFieldReader.A(auditData, AuditField.BWTotalImpressionsAdderBWS1) != null)
+                            if (auditData[AuditField.BWTotalImpressionsAdderBWS1] != null)
                             {
-                                if (total != (int)AuditFieldReader.A(auditData, AuditField.BWTotalImpressionsAdderBWS1))
+                                if (total != (int)auditData[AuditField.BWTotalImpressionsAdderBWS1])
                                 {
-                                    SetAuditField.A(auditData, AuditField.BWTotalImpressionsAdderResult, total);
+                                    auditData[AuditField.BWTotalImpressionsAdderResult] = total;
                                 }
                             }
-                            int colorTotal = AuditFieldReader.A(auditData, AuditField.ColorTotalPageCount) != null ? (int)AuditFieldReader.A(auditData, AuditField.ColorTotalPageCount) : 0;
-                            int colorCopyCount = AuditFieldReader.A(auditData, AuditField.ColorCopyPageCount) != null ? (int)AuditFieldReader.A(auditData, AuditField.ColorCopyPageCount) : 0;
-                            int colorFaxCount = AuditFieldReader.A(auditData, AuditField.ColorFaxPageCount) != null ? (int)AuditFieldReader.A(auditData, AuditField.ColorFaxPageCount) : 0;
+                            int colorTotal = auditData[AuditField.ColorTotalPageCount] != null ? (int)auditData[AuditField.ColorTotalPageCount] : 0;
+                            int colorCopyCount = auditData[AuditField.ColorCopyPageCount] != null ? (int)auditData[AuditField.ColorCopyPageCount] : 0;
+                            int colorFaxCount = auditData[AuditField.ColorFaxPageCount] != null ? (int)auditData[AuditField.ColorFaxPageCount] : 0;
                             // The remainder is not clamped. With total 500, copy 120 and fax 30 it
                             // is 350, but inconsistent counters can make it negative.
                             int remainder = colorTotal - colorCopyCount - colorFaxCount;
-                            if (AuditFieldReader.A(auditData, AuditField.ColorPrintPageCount) != null)
+                            if (auditData[AuditField.ColorPrintPageCount] != null)
                             {
-                                if (remainder != (int)AuditFieldReader.A(auditData, AuditField.ColorPrintPageCount))
+                                if (remainder != (int)auditData[AuditField.ColorPrintPageCount])
                                 {
-                                    SetAuditField.A(auditData, AuditField.ColorPrintPageCountResult, remainder);
+                                    auditData[AuditField.ColorPrintPageCountResult] = remainder;
                                 }
                             }
                         }
@@ -80,7 +80,7 @@ namespace App.PrinterAudit
                         if (data[PrinterManager.RuntimeDataType.primary_plugin_appdomain_data] != null)
                         {
                             string dataAsString = Encoding.ASCII.GetString(data[PrinterManager.RuntimeDataType.primary_plugin_appdomain_data]);
-                            if ("0" == Normalize.A(StringNormalizer.A(dataAsString)))
+                            if ("0" == dataAsString.Trim().Normalize())
                             {
                                 return true;
                             }
@@ -97,7 +97,7 @@ namespace App.PrinterAudit
             }
             catch (Exception e)
             {
-                ErrorLogger.A("Veryition.GetVerificationResult_NS", string.Format("caught an exception when processing verification results. Assuming cause is from previous stuffed cartridge estimation and error: " + e.ToString(), new object[0]));
+                logger.Warn("Veryition.GetVerificationResult_NS" + ": " + string.Format("caught an exception when processing verification results. Assuming cause is from previous stuffed cartridge estimation and error: " + e.ToString(), new object[0]));
                 return true;
             }
         }

@@ -56,7 +56,7 @@ namespace App.PrinterAudit
             // written.
             foreach (AuditField field in fields)
             {
-                if (!auditData.HasData(field))
+                if (!auditData.HasField(field))
                 {
                     return;
                 }
@@ -119,57 +119,57 @@ namespace App.PrinterAudit
         /// </summary>
         private static void EmpiricalFormat(PrinterAuditData auditData)
         {
-            if (auditData.HasData(AuditField.Printer_No_Tile_Tiles))
+            if (auditData.HasField(AuditField.Printer_No_Tile_Tiles))
             {
                 if (auditData[AuditField.Printer_No_Tile_Tiles] != null)
                 {
                     auditData[AuditField.Printer_ColorNoTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_No_Tile_Color_Tiles]);
                 }
             }
-            if (auditData.HasData(AuditField.Printer_Empty_Tiles))
+            if (auditData.HasField(AuditField.Printer_Empty_Tiles))
             {
                 if (auditData[AuditField.Printer_Empty_Tiles] != null)
                 {
                     auditData[AuditField.Printer_ColorEmptyTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Empty_Color_Tiles]);
                 }
             }
-            if (auditData.HasData(AuditField.Printer_Low_Tiles))
+            if (auditData.HasField(AuditField.Printer_Low_Tiles))
             {
                 if (auditData[AuditField.Printer_Low_Tiles] != null)
                 {
                     auditData[AuditField.Printer_ColorLowTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Low_Color_Tiles]);
                 }
             }
-            if (auditData.HasData(AuditField.Printer_Full_Tiles))
+            if (auditData.HasField(AuditField.Printer_Full_Tiles))
             {
                 if (auditData[AuditField.Printer_Full_Tiles] != null)
                 {
                     auditData[AuditField.Printer_ColorFullTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Full_Color_Tiles]);
                 }
             }
-            if (auditData.HasData(AuditField.Printer_High_Tiles) && auditData[AuditField.Printer_High_Tiles] != null)
+            if (auditData.HasField(AuditField.Printer_High_Tiles) && auditData[AuditField.Printer_High_Tiles] != null)
             {
                 auditData[AuditField.Printer_ColorHighTiles] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_High_Color_Tiles]);
             }
-            if (auditData.HasData(AuditField.Printer_Faults))
+            if (auditData.HasField(AuditField.Printer_Faults))
             {
                 if (auditData[AuditField.Printer_Faults] != null)
                 {
                     auditData[AuditField.Printer_ColorFaults] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_Faults_Color]);
                 }
             }
-            if (auditData.HasData(AuditField.Printer_CleanCount))
+            if (auditData.HasField(AuditField.Printer_CleanCount))
             {
                 if (auditData[AuditField.Printer_CleanCount] != null)
                 {
                     auditData[AuditField.Tray_CleanCycle_Count] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_CleanCount]);
                 }
             }
-            if (auditData.HasData(AuditField.Printer_WorkUnits) && auditData[AuditField.Printer_WorkUnits] != null)
+            if (auditData.HasField(AuditField.Printer_WorkUnits) && auditData[AuditField.Printer_WorkUnits] != null)
             {
                 auditData[AuditField.Printer_WorkUnitsPercentageRemaining] = PrintingUtil.ToValidDoubleOrNull(auditData[AuditField.Printer_WorkUnits]);
             }
-            if (auditData.HasData(AuditField.Printer_Odometer))
+            if (auditData.HasField(AuditField.Printer_Odometer))
             {
                 if (auditData[AuditField.Printer_Odometer] != null)
                 {
@@ -207,7 +207,7 @@ namespace App.PrinterAudit
         /// throws. Any exception is swallowed, which keeps the changes made by earlier steps and
         /// skips the later ones.
         /// </summary>
-        void IAuditHandler.CollectAsync(ResolveContext context, string ip, PrinterAuditData auditData, int runOption, string portHandler, string[] oids, Dictionary<PrinterManager.RuntimeDataType, byte[]> bindingsData)
+        void IAuditHandler.Collect(ResolveContext context, string ip, PrinterAuditData auditData, int runOption, string portHandler, string[] oids, Dictionary<PrinterManager.RuntimeDataType, byte[]> bindingsData)
         {
             try
             {
@@ -338,11 +338,11 @@ namespace App.PrinterAudit
                 AuditField.Printer_MagentaOffTiles,
                 AuditField.Printer_YellowOffTiles
             };
-            if (auditData.HasData(AuditField.Printer_OffsetBlackOffTiles))
+            if (auditData.HasField(AuditField.Printer_OffsetBlackOffTiles))
             {
-                if (auditData.HasData(AuditField.Printer_OffsetCyanOffTiles))
+                if (auditData.HasField(AuditField.Printer_OffsetCyanOffTiles))
                 {
-                    if (auditData.HasData(AuditField.Printer_OffsetMagentaOffTiles) || auditData.HasData(AuditField.Printer_OffsetYellowOffTiles))
+                    if (auditData.HasField(AuditField.Printer_OffsetMagentaOffTiles) || auditData.HasField(AuditField.Printer_OffsetYellowOffTiles))
                     {
                         if (auditData[AuditField.Printer_OffsetNewPlatesCount] == null)
                         {
@@ -355,7 +355,7 @@ namespace App.PrinterAudit
                                     int newValue = 0x64;
                                     foreach (AuditField field in fieldArray)
                                     {
-                                        if (auditData.HasData(field))
+                                        if (auditData.HasField(field))
                                         {
                                             if (auditData[field] != null)
                                             {
@@ -424,7 +424,7 @@ namespace App.PrinterAudit
         /// </summary>
         private void AddToValue(PrinterAuditData auditData, int offset, AuditField field)
         {
-            if (!auditData.HasData(field))
+            if (!auditData.HasField(field))
             {
                 return;
             }
@@ -443,10 +443,10 @@ namespace App.PrinterAudit
         private object getOid(ResolveContext context, String host, AuditField fld, string oidName)
         {
             object retval = null;
-            SnmpVariableWrapper snmpVariable = SnmpGetter.Get(context, OidBuilder.Build(host, oidName));
+            SnmpVariableWrapper snmpVariable = context.Get(host + oidName);
             try
             {
-                retval = PrintingUtil.ConvertValue(SnmpValueExtractor.GetValue(snmpVariable), PrinterAuditData.SharedValueTypes[(Array.IndexOf(PrinterAuditData.Values, fld))]);
+                retval = PrintingUtil.ConvertValue(snmpVariable.Data, PrinterAuditData.SharedValueTypes[(Array.IndexOf(PrinterAuditData.Values, fld))]);
             }
             catch 
             {

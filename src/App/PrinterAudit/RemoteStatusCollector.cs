@@ -21,8 +21,8 @@ namespace App.PrinterAudit
         /// <summary>
         /// Loaded once when the type initializes. A prefix of n parts is looked up in OidMaps[n-6].
         /// </summary>
-        private static readonly Hashtable[] OidMaps = (Hashtable[])PrintingUtil.aop(PrintingUtil.EmbeddedDataResourcePrefix + ".OidGenMap.dat");
-        private static readonly Hashtable Definitions = (Hashtable)PrintingUtil.aop(PrintingUtil.EmbeddedDataResourcePrefix + ".GenSnmpDefinitions.dat");
+        private static readonly Hashtable[] OidMaps = (Hashtable[])PrintingUtil.LoadEmbeddedObject(PrintingUtil.EmbeddedDataResourcePrefix + ".OidGenMap.dat");
+        private static readonly Hashtable Definitions = (Hashtable)PrintingUtil.LoadEmbeddedObject(PrintingUtil.EmbeddedDataResourcePrefix + ".GenSnmpDefinitions.dat");
 
         /// <summary>
         /// Finds the longest prefix, from min(part count, map count) parts down to 6, so the most
@@ -76,12 +76,12 @@ namespace App.PrinterAudit
         /// Re-fetches only fields that HasData reports but that are null or a boxed int 0. A long 0
         /// or a string "0" does not count.
         /// </summary>
-        void IAuditHandler.A(ResolveContext context, string name, PrinterAuditData data, int timeout, string deviceName, string[] args, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+        void IAuditHandler.Collect(ResolveContext context, string name, PrinterAuditData data, int timeout, string deviceName, string[] args, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
             Queue queue = new Queue(Definitions.Count);
             foreach (AuditField field in Definitions.Keys)
             {
-                if (data.HasData(field) && ((data[field] == null) || 0.Equals(data[field])))
+                if (data.HasField(field) && ((data[field] == null) || 0.Equals(data[field])))
                 {
                     queue.Enqueue(field);
                 }
@@ -90,7 +90,7 @@ namespace App.PrinterAudit
             {
                 object mapped;
                 string systemOid = data[AuditField.SystemOid] as string;
-                if (data.HasData(AuditField.Model) && (systemOid != null))
+                if (data.HasField(AuditField.Model) && (systemOid != null))
                 {
                     string prefix = data[AuditField.SystemOidPrefix] as string;
                     // With a prefix, the lookup key is "<prefix>oid".

@@ -15,12 +15,12 @@ namespace App.PrinterAudit {
 
         object ISnmpReader.Read(ResolveContext context, string host, string oid, int option)
         {
-            string str = Convert.ToString(SnmpValueExtractor.GetValue(SnmpGetter.Get(context, OidBuilder.Build(host, oid))));
+            string str = Convert.ToString(context.Get(host + oid).Data);
 			if (str == null)
 			{
 				throw new InvalidOperationException();
 			}
-			return ValueConverter.Convert(str, StringTable.Lookup(5235), ValueConverterOptions.Create());
+			return PrintingUtil.ConvertValue(str, Type.GetType(StringTable.Lookup(5235)));
         }
 
         void IDisposable.Dispose()

@@ -25,7 +25,7 @@ namespace App.PrinterAudit
         /// ':'-separated field. An index out of range returns null, and a missing or non-numeric
         /// index throws.
         /// </summary>
-        object ISnmpReader.A(ResolveContext context, string name, string query, int timeout)
+        object ISnmpReader.Read(ResolveContext context, string name, string query, int timeout)
         {
             if (name.Equals("printerName") || name.Equals("AuditDataCollectingApproach"))
             {

@@ -17,11 +17,11 @@ namespace App.PrinterAudit
         private CookieHttpClient proxyManager;
         private readonly StringDictionary responseCache = new StringDictionary();
 
-        internal static System.Collections.Hashtable ValueTable = (Hashtable)Zenvivia.Printing.PrintingUtil.aop(Zenvivia.Printing.PrintingUtil.EmbeddedDataResourcePrefix + StringTable.Lookup(1624));
+        internal static System.Collections.Hashtable ValueTable = (Hashtable)Zenvivia.Printing.PrintingUtil.LoadEmbeddedObject(Zenvivia.Printing.PrintingUtil.EmbeddedDataResourcePrefix + StringTable.Lookup(1624));
 
         public WebValueResolver() { }
 
-        object ISnmpReader.A(ResolveContext instance, string oid, string tryOid, int timeoutMs)
+        object ISnmpReader.Read(ResolveContext instance, string oid, string tryOid, int timeoutMs)
         {
             // These two OIDs are never resolved here.
             if (oid == StringTable.Lookup(210) || oid == StringTable.Lookup(1560))
@@ -66,7 +66,7 @@ namespace App.PrinterAudit
                     // Earlier requests still run and their cookies reach later ones.
                     foreach (var path in pathsArray)
                     {
-                        string pp = StringConcatWithValue.A(path, CH.A(DH.A(instance), matchingPrinter));
+                        string pp = string.Format(path, instance.Address, matchingPrinter);
                         string result = responseCache[pp];
 
                         if (result == null)
@@ -96,7 +96,7 @@ namespace App.PrinterAudit
                             foreach (Capture propCapture in foundMatches.Groups[StringTable.Lookup(1613)].Captures)
                             {
                                 double tempValue = EmbeddedDataReader.ReadDouble(808);
-                                if (DoubleParser.A(propCapture.Value, ref tempValue))
+                                if (double.TryParse(propCapture.Value, out tempValue))
                                     totalValue += tempValue;
                             }
                             return totalValue;

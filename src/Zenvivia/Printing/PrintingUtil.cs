@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Security;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -320,6 +321,19 @@ namespace Zenvivia.Printing
             }
 
             return embeddedDatabaseData;
+        }
+
+        /// <summary>
+        /// Loads an object stored with BinaryFormatter in the named manifest resource, scoped by this type.
+        /// </summary>
+        /// <param name="name">The resource name.</param>
+        /// <returns>The deserialized object.</returns>
+        public static object LoadEmbeddedObject(string name)
+        {
+            using (Stream stream = typeof(PrintingUtil).Assembly.GetManifestResourceStream(typeof(PrintingUtil), name))
+            {
+                return new BinaryFormatter().Deserialize(stream);
+            }
         }
 
         /// <summary>
@@ -793,11 +807,11 @@ namespace Zenvivia.Printing
                             // ...write the first line only into a new file...
                             if (false == File.Exists(exportPath))
                             {
-                                File.AppendAllText(exportPath, string.Concat(cartridge.Audit, StringTable.Lookup(2899)));
+                                File.AppendAllText(exportPath, string.Concat(cartridge.PropertyNamesToCsv(), StringTable.Lookup(2899)));
                             }
 
                             // ...and append the cartridge line.
-                            File.AppendAllText(exportPath, string.Concat(cartridge.DetailedCapabilities, StringTable.Lookup(2899)));
+                            File.AppendAllText(exportPath, string.Concat(cartridge.ToCsv(), StringTable.Lookup(2899)));
                         }
                     }
                 }
@@ -893,7 +907,7 @@ namespace Zenvivia.Printing
         /// <returns>A value of true when the version matches.</returns>
         public static bool MatchesDeviceModel(string version, PrinterAuditData system)
         {
-            if (false == system.Contains(AuditField.TeriosUpdateSupportsMibs) || system[AuditField.TeriosUpdateSupportsMibs] == null)
+            if (false == system.HasField(AuditField.TeriosUpdateSupportsMibs) || system[AuditField.TeriosUpdateSupportsMibs] == null)
             {
                 return false;
             }

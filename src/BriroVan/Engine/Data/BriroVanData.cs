@@ -69,12 +69,12 @@ namespace BriroVan.Engine.Data
             // both touch.
             ZENVIVIAAuditData.ApplyAuditValues(this, auditData);
 
-            if (auditData.HasData(AuditField.Printer_IPAddress))
+            if (auditData.HasField(AuditField.Printer_IPAddress))
             {
                 if (auditData[AuditField.Printer_IPAddress] != null)
                     IPAddress = Convert.ToString(auditData[AuditField.Printer_IPAddress]);
             }
-            if (auditData.HasData(AuditField.Printer_InstallationDate))
+            if (auditData.HasField(AuditField.Printer_InstallationDate))
             {
                 // The value is unboxed as DateTime, so any other stored type throws here.
                 // DateTime.MinValue counts as no date and leaves InstallationDate unchanged.
@@ -83,7 +83,7 @@ namespace BriroVan.Engine.Data
                         if(DateTime.TryParse(Convert.ToString(auditData[AuditField.Printer_InstallationDate]), out iDate))
                             InstallationDate = iDate;
             }
-            if (auditData.HasData(AuditField.Printer_IsColorCapable))
+            if (auditData.HasField(AuditField.Printer_IsColorCapable))
             {
                 // Only a true value is copied; false or null leaves ColorCapable at its current
                 // value.
@@ -98,7 +98,7 @@ namespace BriroVan.Engine.Data
             // Each key becomes at most one entry. A name matching ZENVIVIAMeterNames wins over
             // ZENVIVIACoverageNames, and the page and tray keys below are considered only when
             // neither name matches.
-            foreach (AuditField key in PrinterAuditData.GetKeys(auditData))
+            foreach (AuditField key in auditData.Fields)
             {
                 string name = Enum.GetName(typeof(AuditField), key);
                 string meterName = String.Empty;
@@ -258,7 +258,7 @@ namespace BriroVan.Engine.Data
         {
             foreach (AuditField auditField in PrinterAuditData.Values)
             {
-                if (auditData.HasData(auditField))
+                if (auditData.HasField(auditField))
                 {
                     if (auditData[auditField] != null)
                     {

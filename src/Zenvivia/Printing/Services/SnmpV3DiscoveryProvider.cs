@@ -42,7 +42,7 @@ namespace Zenvivia.Printing.Services
     {
       if (this._v3Discovery != null)
             {
-                try { DiscoveryCloser.A(this._v3Discovery); }
+                try { this._v3Discovery.Close(); }
                 catch(Exception) {}
       }
 
