@@ -105,7 +105,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
 
           String machineNameAnon = data[AuditField.MPS_MachineName] != null ? data[AuditField.MPS_MachineName].ToString() : null;
           // Only machine names containing "POWER" are considered for the standard-name swap.
-          if (machineNameAnon == null || machineNameAnon.MPS_SafeToUpper().Contains("POWER"))
+          if (machineNameAnon != null && machineNameAnon.MPS_SafeToUpper().Contains("POWER"))
           {
 
             String machineName = data[AuditField.MPS_MachineName].ToString();
@@ -147,7 +147,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
       {
           if (data[AuditField.MPS_MachineName].ToString().Contains(@"^"))
           {
-              Regex machineNameSN = new Regex(@"^");
+              Regex machineNameSN = new Regex(@"\^");
               data[AuditField.AnonymizedMPS_MachineName] = machineNameSN.Replace(data[AuditField.MPS_MachineName].ToString(), "");               
           }
       }

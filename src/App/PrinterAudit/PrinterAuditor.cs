@@ -87,7 +87,7 @@ namespace App.PrinterAudit
             if (nullCount == 1)
             {
                 int newValue = 0;
-                for (int i = 0; i < fields.Length; i++)
+                for (int i = 1; i < fields.Length; i++)
                 {
                     if (i != nullIndex)
                     {

@@ -100,6 +100,7 @@ namespace App.PrinterAudit
                         Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                         try
                         {
+                            socket.Connect(context.Address, context.Port);
                             socket.SendTimeout = timeout * 0x3e8;
                             // The mapped value multiplies SNMPTimeout. A non-numeric value throws
                             // here and skips all fields.

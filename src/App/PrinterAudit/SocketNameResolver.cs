@@ -34,6 +34,7 @@ namespace App.PrinterAudit
             if (this.socket == null)
             {
                 this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                this.socket.Connect(context.Address, context.Port);
                 this.socket.SendTimeout = context.SNMPRetryCount;
                 // SNMPTimeout is multiplied by 1000 because ReceiveTimeout is in milliseconds.
                 this.socket.ReceiveTimeout = Convert.ToInt32(context.SNMPTimeout * 0x3e8);

@@ -54,6 +54,7 @@ namespace BriroVan.Engine.Data
     /// </summary>
     public enum DataCollectionErrors
     {
-        None = 0
+        None = 0,
+        AuditHandlerFailed = 1
     }
 }
