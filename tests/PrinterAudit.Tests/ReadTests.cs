@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using App.PrinterAudit;
 using Xunit;
 using Zenvivia.Printing;
@@ -19,7 +18,7 @@ namespace PrinterAudit.Tests
             {
                 int queries = 0;
                 responder.Client.ReceiveTimeout = 5000;
-                Task.Run(() =>
+                Thread server = new Thread(() =>
                 {
                     try
                     {
@@ -35,8 +34,12 @@ namespace PrinterAudit.Tests
                     {
                     }
                 });
+                server.IsBackground = true;
+                server.Start();
                 int port = ((IPEndPoint)responder.Client.LocalEndPoint).Port;
-                using (PrinterManager manager = new PrinterManager(new ResolveContext(IPAddress.Loopback, "public", port), new Logger(), new SerializableDictionary<string, StuffedCartridge>()))
+                ResolveContext context = new ResolveContext(IPAddress.Loopback, "public", port);
+                context.Timeout = 5000;
+                using (PrinterManager manager = new PrinterManager(context, new Logger(), new SerializableDictionary<string, StuffedCartridge>()))
                 {
                     Assert.Equal("b", manager.Read("model", "X,1", 1000));
                     Assert.Equal("c", manager.Read("model", "X,2", 1000));
