@@ -9,6 +9,15 @@ namespace PrinterAudit.Tests
         public void CountsARangeAcrossAnOctet()
         {
             Assert.Equal(12L, IPHelper.CountIPs("10.0.0.250-10.0.1.5"));
+            Assert.Equal(257L, IPHelper.CountIPs("10.0.255.0-10.1.0.0"));
+            Assert.Equal(0L, IPHelper.CountIPs("10.0.1.5-10.0.0.250"));
+        }
+
+        [Fact]
+        public void CountsAPrinterHostNameAsOneEntryAndOctetListsByTheirProduct()
+        {
+            Assert.Equal(1L, IPHelper.CountIPs("mucpdrint01.corp.example"));
+            Assert.Equal(6L, IPHelper.CountIPs("10 0 1;3 5-7"));
         }
 
         [Fact]

@@ -48,9 +48,15 @@ namespace Zenvivia.Printing
             }
             if (rgx.IsMatch(expression))
             {
-                // Each space-separated field is one octet position. Within a field, ';' separates
-                // items and "a-b" is an inclusive range, so "1;3" gives 1 and 3, and "5-7" gives
-                // 5, 6 and 7. Convert.ToUInt32 throws on a non-numeric item.
+                // A printer host name is one entry.
+                addresses.Add(expression, null);
+                return;
+            }
+            if (expression.Split(new char[] { ' ' }).Length == 4)
+            {
+                // Each of the four space-separated fields is one octet position. Within a field,
+                // ';' separates items and "a-b" is an inclusive range, so "1;3" gives 1 and 3, and
+                // "5-7" gives 5, 6 and 7. Convert.ToUInt32 throws on a non-numeric item.
                 string[] octets = expression.Split(new char[] { ' ' });
                 ArrayList[] values = new ArrayList[octets.Length];
                 for (int i = 0; i < values.Length; i++)
@@ -99,6 +105,11 @@ namespace Zenvivia.Printing
                 {
                     IPAddress end = IPAddress.Parse(ends[1]);
                     byte[] buffer = start.GetAddressBytes();
+                    // An end below the start gives no address, as CountRange counts none.
+                    if (StructuralComparisons.StructuralComparer.Compare(buffer, end.GetAddressBytes()) > 0)
+                    {
+                        return;
+                    }
                     while (true)
                     {
                         IPAddress current = ToIPAddress(buffer);
@@ -117,7 +128,7 @@ namespace Zenvivia.Printing
                         }
                     }
                 }
-                addresses.Add(start, null);
+                addresses.Add(expression, null);
             }
         }
 
@@ -158,6 +169,11 @@ namespace Zenvivia.Printing
                 }
             }
             if (rgx.IsMatch(expression))
+            {
+                // A printer host name counts as one entry.
+                return count + 1L;
+            }
+            if (expression.Split(new char[] { ' ' }).Length == 4)
             {
                 string[] octets = expression.Split(new char[] { ' ' });
                 ArrayList[] values = new ArrayList[octets.Length];
@@ -220,11 +236,11 @@ namespace Zenvivia.Printing
             if (IsAscendingRange(start, end))
             {
                 count = end[3] - start[3] + 1;
-                if ((end[2] >= start[2]) && ((end[2] - start[2]) <= 0xff))
+                if ((end[2] - start[2]) <= 0xff)
                 {
                     count += (end[2] - start[2]) * 0x100;
                 }
-                if ((end[1] >= start[1]) && ((end[1] - start[1]) <= 0xff))
+                if ((end[1] - start[1]) <= 0xff)
                 {
                     count += ((end[1] - start[1]) * 0x100) * 0x100;
                 }

@@ -172,7 +172,7 @@ namespace Zenvivia.Printing
                     string originalSourceDecimalString = originalSource.ToString();
 
                     // Store the culture specific decimal point.
-                    string decimalPoint = CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator;
+                    string decimalPoint = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
                     // Initialize a string that will retrieve the decimal portions of our original source value.
                     string originalSourceDecimalInteger = String.Concat(decimalPoint, StringTable.Lookup(690));
@@ -190,7 +190,7 @@ namespace Zenvivia.Printing
                     double nearestIntegral = Math.Round(originalSourceDecimal, digits, MidpointRounding.AwayFromZero);
 
                     // ...and return our rounded value.
-                    source = originalSourceIntegerBase + nearestIntegral;
+                    source = originalSourceIntegerBase + ((originalSource < 0) ? -nearestIntegral : nearestIntegral);
                 }
             }
 
@@ -619,7 +619,7 @@ namespace Zenvivia.Printing
         }
 
         /// <summary>
-        /// Writes the specified table as separated text, quoting values that contain the separator.
+        /// Writes the specified table as separated text, quoting values that contain the separator, a quote or a line break.
         /// </summary>
         /// <param name="table">The table to be written.</param>
         /// <param name="includeHeader">True to write the column names as the first line.</param>
@@ -666,7 +666,7 @@ namespace Zenvivia.Printing
                         string text = dataRow[column].ToString();
                         string escapedText = text.Replace(quote.ToString(), string.Concat(quote.ToString(), quote.ToString()));
 
-                        if (text.IndexOf(separator) >= 0)
+                        if ((text.IndexOf(separator) >= 0) || (text.IndexOf(quote) >= 0) || (text.IndexOfAny(new char[] { '\r', '\n' }) >= 0))
                         {
                             builder.Append(quote);
                             builder.Append(escapedText);
@@ -789,10 +789,15 @@ namespace Zenvivia.Printing
 
                 XmlWriter databaseFile = XmlWriter.Create(string.Concat(exportDirectory, StringTable.Lookup(18775)));
 
-                new XmlSerializer(typeof(SerializableDictionary<string, StuffedCartridge>)).Serialize(databaseFile, databaseData);
-
-                // Finish the document and clean up resources used.
-                databaseFile.Close();
+                try
+                {
+                    new XmlSerializer(typeof(SerializableDictionary<string, StuffedCartridge>)).Serialize(databaseFile, databaseData);
+                }
+                finally
+                {
+                    // Finish the document and clean up resources used, also when serializing fails.
+                    databaseFile.Close();
+                }
 
                 // When the calling code is interested in the text file...
                 if (true == writeTextFile)

@@ -12,7 +12,7 @@ namespace Zenvivia.Printing.Services
     private SnmpVersion3Discovery _v3Discovery;
 
     /// <summary>
-    /// If creation throws, the error is swallowed and V3Discovery stays null, so callers must check
+    /// If creation throws, the error is logged and V3Discovery stays null, so callers must check
     /// for null.
     /// </summary>
     public SnmpV3DiscoveryProvider(Logger logger)
@@ -22,8 +22,9 @@ namespace Zenvivia.Printing.Services
                 try
                 {
                 this._v3Discovery = new SnmpVersion3Discovery();
-                }catch(Exception)
+                }catch(Exception e)
                 {
+                    logger.Warn("SnmpV3DiscoveryProvider: " + e.Message);
                 }
             }
     }
