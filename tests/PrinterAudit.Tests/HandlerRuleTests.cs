@@ -29,6 +29,17 @@ namespace PrinterAudit.Tests
             Assert.Equal(150, data[AuditField.ColorSideCount]);
             Assert.False(data.HasField(AuditField.MonoSideCount));
         }
+
+        [Fact]
+        public void MonoSidesComeFromTheCounterThatIsChecked()
+        {
+            PrinterAuditData data = Audits.Record(AuditField.MonoAndColorNGMono, 1, AuditField.MonoSurfaces10, 5);
+            PrinterAuditData noSurfaces = Audits.Record(AuditField.MonoAndColorNGMono, 1);
+            Audits.Run(data);
+            ZENVIVIAAuditData result = Audits.Run(noSurfaces);
+            Assert.Equal(5, data[AuditField.MonoSideCount]);
+            Assert.DoesNotContain("JobCountAuditor", result.ErrorDetails);
+        }
     }
 
     public class PrinterAuditHandlerRules
@@ -131,6 +142,22 @@ namespace PrinterAudit.Tests
             {
                 ZENVIVIAAuditData result = Audits.Run(Audits.Record(AuditField.PageCount, "(12.5)"));
                 Assert.Equal(-12.5, Assert.Single(result.Devices[0].ZENVIVIAMeters).Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public void AValueInSquareBracketsIsReadWithACommaUnderADotCulture()
+        {
+            CultureInfo previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                ZENVIVIAAuditData result = Audits.Run(Audits.Record(AuditField.PageCount, "[12,5]"));
+                Assert.Equal(12.5, Assert.Single(result.Devices[0].ZENVIVIAMeters).Value);
             }
             finally
             {

@@ -588,7 +588,7 @@ namespace App.PrinterAudit
 
         /// <summary>
         /// Reads the supply table through CollectGroupTable and then translates one numeric field
-        /// through the map. Values not in the map are kept. Dictionary.Add throws on a repeated
+        /// through the map. Values not in the map, or not an int, are kept. Dictionary.Add throws on a repeated
         /// key, so the source values must be distinct.
         /// </summary>
         private void ReadSuppliesWithTypeMap(ResolveContext device, string prefix, PrinterAuditData auditData)
@@ -614,7 +614,7 @@ namespace App.PrinterAudit
             {
                 foreach (PrinterAuditData row in rows)
                 {
-                    if (typeMap.ContainsKey((int)row[Field(10792)]))
+                    if ((row[Field(10792)] is int) && typeMap.ContainsKey((int)row[Field(10792)]))
                     {
                         row[Field(10796)] = typeMap[(int)row[Field(10800)]];
                     }
@@ -1610,7 +1610,7 @@ namespace App.PrinterAudit
             {
             }
 
-            if (variable != null && !string.IsNullOrEmpty(variable.Data.ToString()))
+            if (variable != null && !string.IsNullOrEmpty(Convert.ToString(variable.Data)))
             {
                 if (variable.Data.ToString() == Text(15083))
                 {
@@ -2559,7 +2559,7 @@ namespace App.PrinterAudit
 
         /// <summary>
         /// Scanning stops at the first colour supply. The black-only result requires black without
-        /// any colour. With no colourant supply, or on a parse failure, the sentinel is returned.
+        /// any colour. With no colourant supply, or on a read failure, the sentinel is returned.
         /// </summary>
         private static int DetermineColorMode(PrinterAuditData auditData)
         {
@@ -2608,11 +2608,15 @@ namespace App.PrinterAudit
         }
 
         /// <summary>
-        /// Enum.Parse throws for a type text that is not an enum name.
+        /// A type text that is not an enum name is no colourant supply.
         /// </summary>
         private static bool IsColorantSupply(PrinterAuditData supply)
         {
-            ConsumableTypes type = (ConsumableTypes)Enum.Parse(typeof(ConsumableTypes), supply[Field(13372)].ToString(), Constant(13376) != 0);
+            ConsumableTypes type;
+            if (!Enum.TryParse(supply[Field(13372)].ToString(), Constant(13376) != 0, out type))
+            {
+                return false;
+            }
             if ((int)type == Constant(13380) || (int)type == Constant(13384) || (int)type == Constant(13388)
                 || (int)type == Constant(13392) || (int)type == Constant(13396) || (int)type == Constant(13400)
                 || (int)type == Constant(13404))

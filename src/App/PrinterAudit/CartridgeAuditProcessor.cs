@@ -109,7 +109,7 @@ namespace App.PrinterAudit
             // Returning null here skips tracking. That happens when the mode needs a model-table
             // entry that doesn't exist, or when the capacity field can't be read.
             int colorCapacity = GetColorCapacity(consumableData, modeIndex);
-            if (colorCapacity == -1)
+            if ((colorCapacity == -1) || (capacity == -1))
             {
                 return null;
             }
@@ -230,8 +230,8 @@ namespace App.PrinterAudit
                     cartridge.Phase = 2;
                     // The rate is the drop in scaled level per page since creation. A drop from
                     // 100 to 70 over pages 1000 to 4000 gives 30 / 3000 = 0.01. An equal page
-                    // count divides by zero in double arithmetic and gives infinity or NaN.
-                    cartridge.Rate = (cartridge.InitialSccLevelPercentage - cartridge.SccLevelPercentage) / (cartridge.PageCountTotal - cartridge.InitialPageCountTotal);
+                    // count gives no measured drop, so a rate of 0.
+                    cartridge.Rate = (cartridge.PageCountTotal == cartridge.InitialPageCountTotal) ? 0.0 : (cartridge.InitialSccLevelPercentage - cartridge.SccLevelPercentage) / (cartridge.PageCountTotal - cartridge.InitialPageCountTotal);
                 }
             }
 

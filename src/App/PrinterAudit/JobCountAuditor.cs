@@ -30,9 +30,9 @@ namespace App.PrinterAudit
                 data[AuditField.ColorSideCount] = (int) data[AuditField.BlackSidesAdc];
                 return;
             }
-            if ((((data[AuditField.MonoAndColorTClassMono] == null) && (data[AuditField.MonoAndColorCClassMono8] == null)) && (data[AuditField.MonoAndColorNGMono] != null)) && ((int) data[AuditField.MonoSurfaces10]) > 0)
+            if ((((data[AuditField.MonoAndColorTClassMono] == null) && (data[AuditField.MonoAndColorCClassMono8] == null)) && (data[AuditField.MonoAndColorNGMono] != null)) && (data[AuditField.MonoSurfaces10] != null) && ((int) data[AuditField.MonoSurfaces10]) > 0)
             {
-                data[AuditField.MonoSideCount] = (int) data[AuditField.MonoSurfaces4];
+                data[AuditField.MonoSideCount] = (int) data[AuditField.MonoSurfaces10];
             }
         }
 

@@ -17,6 +17,7 @@ namespace App.PrinterAudit
         /// it, and MasterFormat relies on that order.
         /// </summary>
         private static readonly Queue requiredMasterFields;
+        private static bool jamFieldsQueued;
         private Logger logger;
 
         static PrinterAuditor()
@@ -204,7 +205,7 @@ namespace App.PrinterAudit
 
         /// <summary>
         /// SecondaryAdd must follow the loop, because enqueuing while the queue is being enumerated
-        /// throws. Any exception is swallowed, which keeps the changes made by earlier steps and
+        /// throws. Any exception is logged, which keeps the changes made by earlier steps and
         /// skips the later ones.
         /// </summary>
         void IAuditHandler.Collect(ResolveContext context, string ip, PrinterAuditData auditData, int runOption, string portHandler, string[] oids, Dictionary<PrinterManager.RuntimeDataType, byte[]> bindingsData)
@@ -221,24 +222,29 @@ namespace App.PrinterAudit
                 this.SecondaryUpdateSdsInfo(context, ip, auditData, portHandler);
                 this.SecondaryAdd(auditData);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                logger.Warn("PrinterAuditor: " + e.Message);
             }
         }
 
         private void SecondaryAdd(PrinterAuditData auditData)
         {
-            // The queue is static, so this group is added on every call and is used by
+            // The queue is static, so this group is added on the first call only and is used by
             // MasterFormat in every later CollectAsync on any instance.
-            requiredMasterFields.Enqueue(new AuditField[]
+            if (!jamFieldsQueued)
             {
-                AuditField.Printer_TerminatedTransfer,
-                AuditField.Printer_BAndWClearPageErrors,
-                AuditField.Printer_PrintSideJamCount,
-                AuditField.Printer_FromTrayJamCount,
-                AuditField.Printer_PrintSideJamNoPageCount,
-                AuditField.Printer_RecirculatingSidePageJamCount
-            });
+                jamFieldsQueued = true;
+                requiredMasterFields.Enqueue(new AuditField[]
+                {
+                    AuditField.Printer_TerminatedTransfer,
+                    AuditField.Printer_BAndWClearPageErrors,
+                    AuditField.Printer_PrintSideJamCount,
+                    AuditField.Printer_FromTrayJamCount,
+                    AuditField.Printer_PrintSideJamNoPageCount,
+                    AuditField.Printer_RecirculatingSidePageJamCount
+                });
+            }
 
             int val = getValue(auditData, AuditField.Printer_TerminatedTransfer);
             int val2 = getValue(auditData, AuditField.Printer_BAndWClearPageErrors);

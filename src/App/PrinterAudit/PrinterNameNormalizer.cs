@@ -88,7 +88,7 @@ namespace App.PrinterAudit
             if (trimmed.StartsWith("<") && trimmed.EndsWith(">"))
             {
                 int index = trimmed.IndexOf(">");
-                data[AuditField.UserId] = jobName.Substring(index);
+                data[AuditField.UserId] = trimmed.Substring(1, index - 1);
             }
         }
 
@@ -104,7 +104,7 @@ namespace App.PrinterAudit
 
         /// <summary>
         /// Acts only for known device names. It matches model text that ends in whitespace plus LX,
-        /// PX or 6X, ignoring case. Replace removes every occurrence of the captured leading text.
+        /// PX or 6X, ignoring case. The captured leading text is kept and the suffix dropped.
         /// </summary>
         private void StripModelSuffix(string deviceName, PrinterAuditData data)
         {
@@ -122,7 +122,7 @@ namespace App.PrinterAudit
                     string key = match.Groups[1].ToString();
                     if (!string.IsNullOrEmpty(key))
                     {
-                        model = model.Replace(key, "");
+                        model = key;
                         data[AuditField.ModelText] = model;
                     }
                 }

@@ -25,13 +25,13 @@ namespace App.PrinterAudit
         private static readonly Hashtable Definitions = (Hashtable)PrintingUtil.LoadEmbeddedObject(PrintingUtil.EmbeddedDataResourcePrefix + ".GenSnmpDefinitions.dat");
 
         /// <summary>
-        /// Finds the longest prefix, from min(part count, map count) parts down to 6, so the most
+        /// Finds the longest prefix, from min(part count, map count + 5) parts down to 6, so the most
         /// specific entry wins. An entry "x:NoSuchObject" gives null.
         /// </summary>
         private static object LookupOid(string oid)
         {
             string[] parts = oid.ToLower().Split(new char[] { '.' });
-            for (int length = Math.Min(parts.Length, OidMaps.Length); length >= 6; length--)
+            for (int length = Math.Min(parts.Length, OidMaps.Length + 5); length >= 6; length--)
             {
                 object mapped;
                 Hashtable map = OidMaps[length - 6];
@@ -109,7 +109,7 @@ namespace App.PrinterAudit
                             byte[] buffer = new byte[100];
                             foreach (AuditField field in queue)
                             {
-                                string token = QueryToken(socket, (object[]) Definitions[field.ToString()], cache, buffer);
+                                string token = QueryToken(socket, (object[]) Definitions[field], cache, buffer);
                                 if (token != null)
                                 {
                                     // Tokens are stored as strings and replace the null or zero
