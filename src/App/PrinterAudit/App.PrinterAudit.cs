@@ -588,8 +588,8 @@ namespace App.PrinterAudit
 
         /// <summary>
         /// Reads the supply table through CollectGroupTable and then translates one numeric field
-        /// through the map. Values not in the map, or not an int, are kept. Dictionary.Add throws on a repeated
-        /// key, so the source values must be distinct.
+        /// through the map. Values not in the map, or not an int, are kept. Dictionary.Add throws on
+        /// a repeated key, so the source values must be distinct.
         /// </summary>
         private void ReadSuppliesWithTypeMap(ResolveContext device, string prefix, PrinterAuditData auditData)
         {

@@ -25,8 +25,8 @@ namespace App.PrinterAudit
         private static readonly Hashtable Definitions = (Hashtable)PrintingUtil.LoadEmbeddedObject(PrintingUtil.EmbeddedDataResourcePrefix + ".GenSnmpDefinitions.dat");
 
         /// <summary>
-        /// Finds the longest prefix, from min(part count, map count + 5) parts down to 6, so the most
-        /// specific entry wins. An entry "x:NoSuchObject" gives null.
+        /// Finds the longest prefix, from min(part count, map count + 5) parts down to 6, so the
+        /// most specific entry wins. An entry "x:NoSuchObject" gives null.
         /// </summary>
         private static object LookupOid(string oid)
         {

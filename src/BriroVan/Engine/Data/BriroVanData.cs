@@ -126,8 +126,8 @@ namespace BriroVan.Engine.Data
                     numFormat.CurrencyDecimalSeparator = Convert.ToString(culture.NumberFormat.NumberDecimalSeparator);
                     // Values normally use the current culture's decimal mark. Under a comma
                     // culture a value in parentheses is read with '.', and under a dot culture a
-                    // value in square brackets with ',', the brackets dropped. The Currency style also
-                    // reads "(12.5)" as -12.5.
+                    // value in square brackets with ',', the brackets dropped. The Currency style
+                    // also reads "(12.5)" as -12.5.
                     if (Convert.ToString(culture.NumberFormat.NumberDecimalSeparator) == ",")
                     {
                         if (val.IndexOf('(') >= 0 && val.IndexOf(')') >= 0)
