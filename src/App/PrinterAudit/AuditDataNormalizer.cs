@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Text.RegularExpressions;
-using System.Net.Mail;
 using Zenvivia.Printing;
 
 namespace App.PrinterAudit
