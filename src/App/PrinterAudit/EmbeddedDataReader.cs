@@ -21,7 +21,7 @@ namespace App.PrinterAudit
                 byte[] decoded = Convert.FromBase64String(tempEmbeddedDataName);
                 tempEmbeddedDataName = System.Text.Encoding.UTF8.GetString(decoded, 0, decoded.Length);
                 Stream rs = Assembly.GetExecutingAssembly().GetManifestResourceStream(tempEmbeddedDataName);
-                resourceBytes = StreamReader2.ReadBytes(97L, rs);
+                resourceBytes = ResourceStreamReader.ReadBytes(97L, rs);
             }
 		}
 

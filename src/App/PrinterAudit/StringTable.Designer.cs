@@ -13,7 +13,7 @@ namespace App.PrinterAudit {
                 byte[] x = System.Convert.FromBase64String(y);
                 y = System.Text.Encoding.UTF8.GetString(x, 0, x.Length);
                 System.IO.Stream s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(y);
-                stringData = StreamReader2.ReadBytes(97L, s);
+                stringData = ResourceStreamReader.ReadBytes(97L, s);
             }
         }
         

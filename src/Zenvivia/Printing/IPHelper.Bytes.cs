@@ -7,7 +7,7 @@ namespace Zenvivia.Printing
         /// significant, as new IPAddress(long) reads it; otherwise the first byte is the most
         /// significant.
         /// </summary>
-        internal static long A(byte[] bytes, bool lowByteFirst)
+        internal static long ToNumber(byte[] bytes, bool lowByteFirst)
         {
             long value = 0L;
             for (int i = 0; i < bytes.Length; i++)

@@ -312,7 +312,7 @@ namespace Zenvivia.Printing
             try
             {
                 long prefixLength = Math.Max(0, Math.Min(0x20, Convert.ToInt32(parts[1])));
-                result.Add(new IPAddress(A(result[0].GetAddressBytes(), true) + A(new IPAddress((long) (Math.Pow(2.0, 0x20 - prefixLength) - 1.0)).GetAddressBytes(), false)));
+                result.Add(new IPAddress(ToNumber(result[0].GetAddressBytes(), true) + ToNumber(new IPAddress((long) (Math.Pow(2.0, 0x20 - prefixLength) - 1.0)).GetAddressBytes(), false)));
             }
             catch (Exception)
             {

@@ -2,7 +2,7 @@ namespace App.PrinterAudit
 {
     using System.IO;
 
-    internal static class StreamReader2
+    internal static class ResourceStreamReader
     {
         /// <summary>
         /// The stream's bytes as they are; the key is not applied.
