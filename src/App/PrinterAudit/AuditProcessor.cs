@@ -8,9 +8,6 @@ using Zenvivia.Printing;
 
 namespace App.PrinterAudit
 {
-    using PrinterAuditDataQuery = System.Collections.Generic.List<Zenvivia.Printing.PrinterAuditData>;
-    using PrinterAuditDataAddressQueries = System.Collections.Generic.Dictionary<System.String, System.Collections.Generic.List<Zenvivia.Printing.PrinterAuditData>>;
-
     /// <summary>
     /// Runs a fixed sequence of passes over one printer's audit data. Every pass edits records
     /// under Root in place, and CreateCorrelatedAgentRecords also adds a group.
@@ -205,7 +202,7 @@ namespace App.PrinterAudit
 
             if (printerAuditData.Groups.TryGetValue((AuditGroup)EmbeddedDataReader.ReadInt32(912), out records))
             {
-                PrinterAuditDataAddressQueries mappings = new PrinterAuditDataAddressQueries();
+                Dictionary<string, List<PrinterAuditData>> mappings = new Dictionary<string, List<PrinterAuditData>>();
 
                 foreach (PrinterAuditData record in records)
                 {
@@ -220,7 +217,7 @@ namespace App.PrinterAudit
 
                             if (!mappings.ContainsKey(index_agentType))
                             {
-                                mappings.Add(index_agentType, new PrinterAuditDataQuery());
+                                mappings.Add(index_agentType, new List<PrinterAuditData>());
 
                                 mappings[index_agentType].Add(record);
                             }
@@ -232,8 +229,8 @@ namespace App.PrinterAudit
                     }
                 }
 
-                PrinterAuditDataQuery buffered;
-                PrinterAuditDataQuery resultSet = new PrinterAuditDataQuery();
+                List<PrinterAuditData> buffered;
+                List<PrinterAuditData> resultSet = new List<PrinterAuditData>();
 
                 foreach (string index_agentType in mappings.Keys)
                 {
@@ -244,7 +241,7 @@ namespace App.PrinterAudit
 
                 // Copied from the full array, so records left out of the grouping because a field
                 // is null always end up in the new group.
-                PrinterAuditDataQuery remainingConsumables = new PrinterAuditDataQuery(records);
+                List<PrinterAuditData> remainingConsumables = new List<PrinterAuditData>(records);
 
                 foreach (PrinterAuditData element in resultSet)
                 {
@@ -309,7 +306,7 @@ namespace App.PrinterAudit
         /// stay in the remaining group. The stages test, in order: state, extended state with
         /// serial, extended state alone, and serial alone.
         /// </summary>
-        private static void Populate(List<PrinterAuditData> resultSet, PrinterAuditDataQuery queryResults)
+        private static void Populate(List<PrinterAuditData> resultSet, List<PrinterAuditData> queryResults)
         {
             bool continueLoop = EmbeddedDataReader.ReadInt32(1004) != 0;
             bool endLoop = EmbeddedDataReader.ReadInt32(1008) != 0;
@@ -463,7 +460,7 @@ namespace App.PrinterAudit
                         }
                     }
 
-                    PrinterAuditDataAddressQueries groups = new PrinterAuditDataAddressQueries();
+                    Dictionary<string, List<PrinterAuditData>> groups = new Dictionary<string, List<PrinterAuditData>>();
 
                     foreach (PrinterAuditData record in records)
                     {
@@ -471,7 +468,7 @@ namespace App.PrinterAudit
                         {
                             if (!groups.ContainsKey(Convert.ToString(record[(AuditField)EmbeddedDataReader.ReadInt32(1204)])))
                             {
-                                groups.Add(Convert.ToString(record[(AuditField)EmbeddedDataReader.ReadInt32(1208)]), new PrinterAuditDataQuery());
+                                groups.Add(Convert.ToString(record[(AuditField)EmbeddedDataReader.ReadInt32(1208)]), new List<PrinterAuditData>());
 
                                 groups[Convert.ToString(record[(AuditField)EmbeddedDataReader.ReadInt32(1212)])].Add(record);
                             }
@@ -484,7 +481,7 @@ namespace App.PrinterAudit
 
                     foreach (string key in groups.Keys)
                     {
-                        PrinterAuditDataQuery group = groups[key];
+                        List<PrinterAuditData> group = groups[key];
 
                         if (group != null)
                         {
