@@ -7,7 +7,7 @@ using Zenvivia.Printing;
 namespace App.PrinterAudit
 {
     /// <summary>
-    /// Fills in and corrects audit values after collection; CollectAsync sets the order of the
+    /// Fills in and corrects audit values after collection; Collect sets the order of the
     /// steps.
     /// </summary>
     public sealed class PrinterAuditor : IAuditHandler
@@ -64,26 +64,26 @@ namespace App.PrinterAudit
             }
             int nullIndex = -1;
             uint nullCount = 0;
-            int classIndex = -1;
-            uint classCount = 0;
+            int zeroIndex = -1;
+            uint zeroCount = 0;
             for (int i = 0; i < fields.Length; i++)
             {
-                object var = auditData[fields[i]];
-                if (var == null)
+                object value = auditData[fields[i]];
+                if (value == null)
                 {
                     nullIndex = i;
                     nullCount += 1u;
                 }
-                else if (Object.Equals(var, 0))
+                else if (Object.Equals(value, 0))
                 {
-                    classIndex = i;
-                    classCount += 1u;
+                    zeroIndex = i;
+                    zeroCount += 1u;
                 }
             }
-            if (nullCount == 0 && classCount == 1)
+            if (nullCount == 0 && zeroCount == 1)
             {
-                nullCount = classCount;
-                nullIndex = classIndex;
+                nullCount = zeroCount;
+                nullIndex = zeroIndex;
             }
             if (nullCount == 1)
             {
@@ -93,22 +93,22 @@ namespace App.PrinterAudit
                     if (i != nullIndex)
                     {
                         // Every other value is unboxed as int. Any other stored type throws and
-                        // ends the rest of CollectAsync through its catch.
+                        // ends the rest of Collect through its catch.
                         newValue += (int)auditData[fields[i]];
                     }
                 }
-                int maxValue;
+                int missingValue;
                 if (nullIndex == 0)
                 {
-                    maxValue = newValue;
+                    missingValue = newValue;
                 }
                 else
                 {
-                    maxValue = (int)auditData[fields[0x0]] - newValue;
+                    missingValue = (int)auditData[fields[0]] - newValue;
                 }
-                if (maxValue > 0x0)
+                if (missingValue > 0)
                 {
-                    auditData[fields[nullIndex]] = maxValue;
+                    auditData[fields[nullIndex]] = missingValue;
                 }
             }
         }
@@ -231,7 +231,7 @@ namespace App.PrinterAudit
         private void SecondaryAdd(PrinterAuditData auditData)
         {
             // The queue is static, so this group is added on the first call only and is used by
-            // MasterFormat in every later CollectAsync on any instance.
+            // MasterFormat in every later Collect on any instance.
             if (!jamFieldsQueued)
             {
                 jamFieldsQueued = true;
@@ -246,87 +246,84 @@ namespace App.PrinterAudit
                 });
             }
 
-            int val = getValue(auditData, AuditField.Printer_TerminatedTransfer);
-            int val2 = getValue(auditData, AuditField.Printer_BAndWClearPageErrors);
-            int val3 = getValue(auditData, AuditField.Printer_PrintSideJamCount);
-            int val4 = getValue(auditData, AuditField.Printer_FromTrayJamCount);
-            int val5 = getValue(auditData, AuditField.Printer_PrintSideJamNoPageCount);
-            int val6 = getValue(auditData, AuditField.Printer_RecirculatingSidePageJamCount);
-            int val7 = getValue(auditData, AuditField.Printer_TransferJamCount);
-            int val8 = getValue(auditData, AuditField.Printer_FeedshaftJamCount);
-            int val9 = getValue(auditData, AuditField.Printer_TransferDelayJams);
-            int val10 = getValue(auditData, AuditField.Printer_FuserExitJamCount);
-            int val11 = getValue(auditData, AuditField.Printer_FeederErrorJamCount);
-            int val12 = getValue(auditData, AuditField.Printer_TraySensor_Fail);
-            int val13 = getValue(auditData, AuditField.Printer_ExitSensor_Fail);
-            int val14 = getValue(auditData, AuditField.Printer_DoorSensor_Fail);
-            int val15 = getValue(auditData, AuditField.Printer_FeedshaftJamFailCount);
+            int terminatedTransfer = getValue(auditData, AuditField.Printer_TerminatedTransfer);
+            int clearPageErrors = getValue(auditData, AuditField.Printer_BAndWClearPageErrors);
+            int printSideJams = getValue(auditData, AuditField.Printer_PrintSideJamCount);
+            int fromTrayJams = getValue(auditData, AuditField.Printer_FromTrayJamCount);
+            int printSideNoPageJams = getValue(auditData, AuditField.Printer_PrintSideJamNoPageCount);
+            int recirculatingSideJams = getValue(auditData, AuditField.Printer_RecirculatingSidePageJamCount);
+            int transferJams = getValue(auditData, AuditField.Printer_TransferJamCount);
+            int feedshaftJams = getValue(auditData, AuditField.Printer_FeedshaftJamCount);
+            int transferDelayJams = getValue(auditData, AuditField.Printer_TransferDelayJams);
+            int fuserExitJams = getValue(auditData, AuditField.Printer_FuserExitJamCount);
+            int feederErrorJams = getValue(auditData, AuditField.Printer_FeederErrorJamCount);
+            int traySensorFails = getValue(auditData, AuditField.Printer_TraySensor_Fail);
+            int exitSensorFails = getValue(auditData, AuditField.Printer_ExitSensor_Fail);
+            int doorSensorFails = getValue(auditData, AuditField.Printer_DoorSensor_Fail);
+            int feedshaftJamFails = getValue(auditData, AuditField.Printer_FeedshaftJamFailCount);
             int jamPaperFailures = getValue(auditData, AuditField.Printer_JamPaperFailures);
 
-            // Each counter is checked against the sum of its parts, and val5 is a part of both the
-            // first and the second totals.
-            int total = val6 + val2 + val3 + val4 + val5;
-            int total1 = val11 + val8 + val9 + val10 + val5;
-            int total2 = jamPaperFailures + val13 + val14 + val15;
+            // Each counter is checked against the sum of its parts, and the no-page print-side jams
+            // are a part of both the first and the second totals.
+            int terminatedTransferParts = recirculatingSideJams + clearPageErrors + printSideJams + fromTrayJams + printSideNoPageJams;
+            int transferJamParts = feederErrorJams + feedshaftJams + transferDelayJams + fuserExitJams + printSideNoPageJams;
+            int traySensorParts = jamPaperFailures + exitSensorFails + doorSensorFails + feedshaftJamFails;
 
             // A total below the sum of its parts that equals one of those parts is taken to report
             // a single part and is raised to the sum. For example, total 3 with parts 2, 3, 0, 0,
             // 0 gives 5. Total 0 with parts 0, 0, 4, 0, 0 gives 4.
-            if (val < total)
+            if (terminatedTransfer < terminatedTransferParts)
             {
-                int value = val;
                 int[] compare = new int[]
                 {
-                    val2,
-                    val3,
-                    val4,
-                    val5,
-                    val6
+                    clearPageErrors,
+                    printSideJams,
+                    fromTrayJams,
+                    printSideNoPageJams,
+                    recirculatingSideJams
                 };
 
-                if (Array.IndexOf(compare, value) >= 0)
+                if (Array.IndexOf(compare, terminatedTransfer) >= 0)
                 {
-                    val = total;
+                    terminatedTransfer = terminatedTransferParts;
                 }
             }
-            if (val7 < total1)
+            if (transferJams < transferJamParts)
             {
-                int value = val7;
                 int[] compare = new int[]
                 {
-                    val11,
-                    val8,
-                    val9,
-                    val10,
-                    val5
+                    feederErrorJams,
+                    feedshaftJams,
+                    transferDelayJams,
+                    fuserExitJams,
+                    printSideNoPageJams
                 };
-                if (Array.IndexOf(compare, value) >= 0)
+                if (Array.IndexOf(compare, transferJams) >= 0)
                 {
-                    val7 = total1;
+                    transferJams = transferJamParts;
                 }
             }
-            if (val12 < total2)
+            if (traySensorFails < traySensorParts)
             {
-                int value = val12;
                 int[] compare = new int[]
                 {
                     jamPaperFailures,
-                    val13,
-                    val14,
-                    val15
+                    exitSensorFails,
+                    doorSensorFails,
+                    feedshaftJamFails
                 };
-                if (Array.IndexOf(compare, value) >= 0)
+                if (Array.IndexOf(compare, traySensorFails) >= 0)
                 {
-                    val12 = total2;
+                    traySensorFails = traySensorParts;
                 }
             }
             // Values are written back only when the first total equals the sum of the other two.
             // Otherwise all three fields keep their audited values.
-            if (val == val7 + val12)
+            if (terminatedTransfer == transferJams + traySensorFails)
             {
-                setValue(auditData, AuditField.Printer_TerminatedTransfer, val);
-                setValue(auditData, AuditField.Printer_TransferJamCount, val7);
-                setValue(auditData, AuditField.Printer_TraySensor_Fail, val12);
+                setValue(auditData, AuditField.Printer_TerminatedTransfer, terminatedTransfer);
+                setValue(auditData, AuditField.Printer_TransferJamCount, transferJams);
+                setValue(auditData, AuditField.Printer_TraySensor_Fail, traySensorFails);
             }
         }
 
@@ -356,9 +353,9 @@ namespace App.PrinterAudit
                             {
                                 // && binds tighter than ||, so either sheet counter alone reaching
                                 // 100 is enough.
-                                if (auditData[AuditField.Printer_OffsetSheets_Printed] != null && (int)auditData[AuditField.Printer_OffsetSheets_Printed] >= 0x64 || auditData[AuditField.Printer_OffsetSheets_Waste] != null && (int)auditData[AuditField.Printer_OffsetSheets_Waste] >= 0x64)
+                                if (auditData[AuditField.Printer_OffsetSheets_Printed] != null && (int)auditData[AuditField.Printer_OffsetSheets_Printed] >= 100 || auditData[AuditField.Printer_OffsetSheets_Waste] != null && (int)auditData[AuditField.Printer_OffsetSheets_Waste] >= 100)
                                 {
-                                    int newValue = 0x64;
+                                    int newValue = 100;
                                     foreach (AuditField field in fieldArray)
                                     {
                                         if (auditData.HasField(field))
@@ -367,7 +364,7 @@ namespace App.PrinterAudit
                                             {
                                                 // A negative off-tile count is cleared to null and
                                                 // left out of the sum.
-                                                if (auditData[field] != null && (int)auditData[field] >= 0x0)
+                                                if (auditData[field] != null && (int)auditData[field] >= 0)
                                                 {
                                                     newValue += (int)auditData[field];
                                                     continue;
@@ -380,7 +377,7 @@ namespace App.PrinterAudit
                                     // gives 500 - (100 + 300) = 100. A result of 0 is kept and a
                                     // negative one becomes null.
                                     auditData[AuditField.Printer_OffsetNewPlatesCount] = (int)auditData[AuditField.Printer_OffsetBlanket_Count] - newValue;
-                                    if ((int)auditData[AuditField.Printer_OffsetNewPlatesCount] < 0x0)
+                                    if ((int)auditData[AuditField.Printer_OffsetNewPlatesCount] < 0)
                                     {
                                         auditData[AuditField.Printer_OffsetNewPlatesCount] = null;
                                     }
@@ -401,12 +398,12 @@ namespace App.PrinterAudit
             string sdsGetSetOid = StringTable.Lookup(5262);
             if (portHandler.Contains(StringTable.Lookup(5317)))
             {
-                object var = this.getOid(context, host, AuditField.Printer_MaxServiceImpressions, sdsGetSetOid);
-                if (var != null)
+                object value = this.getOid(context, host, AuditField.Printer_MaxServiceImpressions, sdsGetSetOid);
+                if (value != null)
                 {
                     if (auditData[AuditField.Printer_MaxServiceImpressions] != null)
                     {
-                        int difference = (int)var - (int)auditData[AuditField.Printer_MaxServiceImpressions];
+                        int difference = (int)value - (int)auditData[AuditField.Printer_MaxServiceImpressions];
                         // Only a positive difference is applied, and the audited
                         // MaxServiceImpressions value itself stays as it was.
                         if (difference > 0)
