@@ -20,7 +20,7 @@ internal sealed class AuditDataNormalizer : IAuditHandler
   	this.logger = logger;
   }
 
-  void IAuditHandler.Collect(ResolveContext context, string source, PrinterAuditData data, int index, string value, string[] values, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+  void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData data, int timeout, string model, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
   {
       if (data[AuditField.MPS_PrinterName] != null)
       {

@@ -43,13 +43,13 @@ namespace App.PrinterAudit
         /// InjectAssertedMedia do not, so an error there stops the later passes and reaches the
         /// caller.
         /// </summary>
-        void IAuditHandler.Collect(ResolveContext c, string ns, PrinterAuditData printerAuditData, int timeToRunOutToCompleteMinutes, string hostAddress, string[] mibs, Dictionary<PrinterManager.RuntimeDataType, byte[]> mibdataDictionary)
+        void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData printerAuditData, int timeout, string hostAddress, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
-            List<int> ignoreValues = GetIgnoreValues(c, ns, printerAuditData, hostAddress);
+            List<int> ignoreValues = GetIgnoreValues(context, prefix, printerAuditData, hostAddress);
 
             RemoveBadAffiliatedSuppliesAgent(printerAuditData);
 
-            AddMissingAgents(c, ns, printerAuditData, ignoreValues, hostAddress);
+            AddMissingAgents(context, prefix, printerAuditData, ignoreValues, hostAddress);
 
             CreateCorrelatedAgentRecords(printerAuditData);
 
@@ -61,7 +61,7 @@ namespace App.PrinterAudit
             // as usual.
             if (this.StuffedCartridges != null)
             {
-                (new CartridgeAuditProcessor(this.StuffedCartridges, ignoreValues, this.deviceLogger)).ProcessAuditRecords(c, ns, printerAuditData);
+                (new CartridgeAuditProcessor(this.StuffedCartridges, ignoreValues, this.deviceLogger)).ProcessAuditRecords(context, prefix, printerAuditData);
             }
 
             InjectAssertedMedia(printerAuditData);
@@ -596,7 +596,7 @@ namespace App.PrinterAudit
         /// one of the listed host texts. When the walk gives too few indices, SetMarkdbxType runs
         /// instead.
         /// </summary>
-        private void AddMissingAgents(ResolveContext devicecommunicationCapabilities, string networksettings, PrinterAuditData printerAuditData, List<int> agentIndexIgnorables, string hostAddress)
+        private void AddMissingAgents(ResolveContext context, string prefix, PrinterAuditData printerAuditData, List<int> agentIndexIgnorables, string hostAddress)
         {
             PrinterAuditData[] suppliesAgents;
 
@@ -616,7 +616,7 @@ namespace App.PrinterAudit
             {
                 try
                 {
-                    List<int> agentIndexReadables = ReadAgentIndices(devicecommunicationCapabilities, networksettings, suppliesAgents, hostAddress);
+                    List<int> agentIndexReadables = ReadAgentIndices(context, prefix, suppliesAgents, hostAddress);
 
                     if (agentIndexReadables != null && agentIndexReadables.Count > EmbeddedDataReader.ReadInt32(1356))
                     {
@@ -804,9 +804,9 @@ namespace App.PrinterAudit
         /// For the listed host texts, the list is padded with a fill value up to one entry per
         /// record; it is never trimmed. Other hosts keep exactly what the walk returned.
         /// </summary>
-        private List<int> ReadAgentIndices(ResolveContext deviceCommCapabilities, string networksettings, PrinterAuditData[] agents, string hostAddress)
+        private List<int> ReadAgentIndices(ResolveContext context, string prefix, PrinterAuditData[] agents, string hostAddress)
         {
-            List<int> agentIndices = ReadAgentIndicesFromMIBWalk(deviceCommCapabilities, networksettings);
+            List<int> agentIndices = ReadAgentIndicesFromMIBWalk(context, prefix);
 
             if (hostAddress.Contains(StringTable.Lookup(2084)) || hostAddress.Contains(StringTable.Lookup(2119)))
             {
@@ -824,7 +824,7 @@ namespace App.PrinterAudit
         /// first missing reply, null value, or name outside the table prefix. It never returns
         /// null; an error returns the entries read so far.
         /// </summary>
-        private List<int> ReadAgentIndicesFromMIBWalk(ResolveContext deviceCommCapabilities, string networksettings)
+        private List<int> ReadAgentIndicesFromMIBWalk(ResolveContext context, string prefix)
         {
             int x = 0;
             List<int> supplyIndices = new List<int>();
@@ -840,7 +840,7 @@ namespace App.PrinterAudit
                     snmpVariableWrapper = null;
                     try
                     {
-                        snmpVariableWrapper = deviceCommCapabilities.GetNext(networksettings + currentAgentIndex, out snmpErrorStatus);
+                        snmpVariableWrapper = context.GetNext(prefix + currentAgentIndex, out snmpErrorStatus);
                     }
                     catch { }
 
@@ -849,18 +849,18 @@ namespace App.PrinterAudit
                     // on the shared context keep their usual timeout.
                     if (snmpVariableWrapper == null || snmpVariableWrapper.Data == null)
                     {
-                        int originalDeviceCommunicationCapabilitiesTimeout = deviceCommCapabilities.Timeout;
+                        int originalTimeout = context.Timeout;
 
                         try
                         {
-                            deviceCommCapabilities.Timeout = deviceCommCapabilities.Timeout * EmbeddedDataReader.ReadInt32(1656);
-                            snmpVariableWrapper = deviceCommCapabilities.GetNext(networksettings + currentAgentIndex, out snmpErrorStatus);
+                            context.Timeout = context.Timeout * EmbeddedDataReader.ReadInt32(1656);
+                            snmpVariableWrapper = context.GetNext(prefix + currentAgentIndex, out snmpErrorStatus);
                         }
                         catch
                         { }
                         finally
                         {
-                            deviceCommCapabilities.Timeout = originalDeviceCommunicationCapabilitiesTimeout;
+                            context.Timeout = originalTimeout;
                         }
                     }
 
@@ -900,7 +900,7 @@ namespace App.PrinterAudit
         /// The same walk as ReadAgentIndicesFromMIBWalk over another table, done only when the
         /// agent group exists. Otherwise it returns an empty list, never null.
         /// </summary>
-        private List<int> GetIgnoreValues(ResolveContext c, string ns, PrinterAuditData printerAuditData, string hostAddress)
+        private List<int> GetIgnoreValues(ResolveContext context, string prefix, PrinterAuditData printerAuditData, string hostAddress)
         {
             List<int> returnValue = new List<int>();
             PrinterAuditData[] agents;
@@ -920,24 +920,24 @@ namespace App.PrinterAudit
                         snmpVariableWrapper = null;
                         try
                         {
-                            snmpVariableWrapper = c.GetNext(ns + currentOid, out snmpErrorStatus);
+                            snmpVariableWrapper = context.GetNext(prefix + currentOid, out snmpErrorStatus);
                         }
                         catch { }
 
                         if (snmpVariableWrapper == null || snmpVariableWrapper.Data == null)
                         {
-                            int originalTimeout = c.Timeout;
+                            int originalTimeout = context.Timeout;
 
                             try
                             {
-                                c.Timeout = c.Timeout * EmbeddedDataReader.ReadInt32(1668);
-                                snmpVariableWrapper = c.GetNext(ns + currentOid, out snmpErrorStatus);
+                                context.Timeout = context.Timeout * EmbeddedDataReader.ReadInt32(1668);
+                                snmpVariableWrapper = context.GetNext(prefix + currentOid, out snmpErrorStatus);
                             }
                             catch
                             { }
                             finally
                             {
-                                c.Timeout = originalTimeout;
+                                context.Timeout = originalTimeout;
                             }
                         }
 

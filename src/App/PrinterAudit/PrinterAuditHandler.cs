@@ -11,7 +11,7 @@ namespace App.PrinterAudit
         {
             this.logger = logger;
         }
-        void IAuditHandler.Collect(ResolveContext context, string oid, PrinterAuditData auditData, int index, string model, string[] codes, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+        void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData auditData, int timeout, string model, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
             // The audit record is only touched when the verification check reports a failure;
             // otherwise this handler leaves it exactly as received.

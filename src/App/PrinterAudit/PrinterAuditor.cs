@@ -208,7 +208,7 @@ namespace App.PrinterAudit
         /// throws. Any exception is logged, which keeps the changes made by earlier steps and
         /// skips the later ones.
         /// </summary>
-        void IAuditHandler.Collect(ResolveContext context, string ip, PrinterAuditData auditData, int runOption, string portHandler, string[] oids, Dictionary<PrinterManager.RuntimeDataType, byte[]> bindingsData)
+        void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData auditData, int timeout, string portHandler, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
             try
             {
@@ -219,7 +219,7 @@ namespace App.PrinterAudit
 
                 UpdateOffsetConsumption(auditData);
                 EmpiricalFormat(auditData);
-                this.SecondaryUpdateSdsInfo(context, ip, auditData, portHandler);
+                this.SecondaryUpdateSdsInfo(context, prefix, auditData, portHandler);
                 this.SecondaryAdd(auditData);
             }
             catch (Exception e)
@@ -393,12 +393,12 @@ namespace App.PrinterAudit
         /// For matching port handlers only, adds the amount by which the live service-impression
         /// count exceeds the audited one to the page totals and the odometer.
         /// </summary>
-        private void SecondaryUpdateSdsInfo(ResolveContext context, string host, PrinterAuditData auditData, string portHandler)
+        private void SecondaryUpdateSdsInfo(ResolveContext context, string prefix, PrinterAuditData auditData, string portHandler)
         {
             string sdsGetSetOid = StringTable.Lookup(5262);
             if (portHandler.Contains(StringTable.Lookup(5317)))
             {
-                object value = this.getOid(context, host, AuditField.Printer_MaxServiceImpressions, sdsGetSetOid);
+                object value = this.getOid(context, prefix, AuditField.Printer_MaxServiceImpressions, sdsGetSetOid);
                 if (value != null)
                 {
                     if (auditData[AuditField.Printer_MaxServiceImpressions] != null)
@@ -443,10 +443,10 @@ namespace App.PrinterAudit
         /// Returns null when conversion to the type registered for fld fails, including when fld is
         /// not in PrinterAuditData.Values. Errors from the SNMP get itself are not caught here.
         /// </summary>
-        private object getOid(ResolveContext context, String host, AuditField fld, string oidName)
+        private object getOid(ResolveContext context, string prefix, AuditField fld, string oidName)
         {
             object retval = null;
-            SnmpVariableWrapper snmpVariable = context.Get(host + oidName);
+            SnmpVariableWrapper snmpVariable = context.Get(prefix + oidName);
             try
             {
                 retval = PrintingUtil.ConvertValue(snmpVariable.Data, PrinterAuditData.SharedValueTypes[(Array.IndexOf(PrinterAuditData.Values, fld))]);

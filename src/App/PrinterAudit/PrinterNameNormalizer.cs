@@ -92,7 +92,7 @@ namespace App.PrinterAudit
             }
         }
 
-        void IAuditHandler.Collect(ResolveContext context, string name, PrinterAuditData data, int timeout, string deviceName, string[] args, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+        void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData data, int timeout, string deviceName, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
             StripAccountPrefix(data);
             data[AuditField.Model] = NormalizeModel(data[AuditField.Model] as string);

@@ -76,7 +76,7 @@ namespace App.PrinterAudit
         /// Re-fetches only fields that HasData reports but that are null or a boxed int 0. A long 0
         /// or a string "0" does not count.
         /// </summary>
-        void IAuditHandler.Collect(ResolveContext context, string name, PrinterAuditData data, int timeout, string deviceName, string[] args, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+        void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData data, int timeout, string deviceName, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
             Queue queue = new Queue(Definitions.Count);
             foreach (AuditField field in Definitions.Keys)
@@ -92,9 +92,9 @@ namespace App.PrinterAudit
                 string systemOid = data[AuditField.SystemOid] as string;
                 if (data.HasField(AuditField.Model) && (systemOid != null))
                 {
-                    string prefix = data[AuditField.SystemOidPrefix] as string;
+                    string systemOidPrefix = data[AuditField.SystemOidPrefix] as string;
                     // With a prefix, the lookup key is "<prefix>oid".
-                    string key = (prefix == null) ? systemOid : ("<" + prefix + ">" + systemOid);
+                    string key = (systemOidPrefix == null) ? systemOid : ("<" + systemOidPrefix + ">" + systemOid);
                     if ((mapped = LookupOid(key)) != null)
                     {
                         Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);

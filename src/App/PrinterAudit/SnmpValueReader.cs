@@ -13,9 +13,9 @@ namespace App.PrinterAudit {
         {
         }
 
-        object ISnmpReader.Read(ResolveContext context, string host, string oid, int option)
+        object ISnmpReader.Read(ResolveContext context, string prefix, string oid, int timeout)
         {
-            string str = Convert.ToString(context.Get(host + oid).Data);
+            string str = Convert.ToString(context.Get(prefix + oid).Data);
 			if (str == null)
 			{
 				throw new InvalidOperationException();
