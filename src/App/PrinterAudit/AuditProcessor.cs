@@ -10,7 +10,7 @@ namespace App.PrinterAudit
 {
     /// <summary>
     /// Runs a fixed sequence of passes over one printer's audit data. Every pass edits records
-    /// under Root in place, and CreateCorrelatedAgentRecords also adds a group.
+    /// in Groups in place, and CreateCorrelatedAgentRecords also adds a group.
     /// </summary>
     public sealed class AuditProcessor : IAuditHandler
     {
@@ -174,9 +174,9 @@ namespace App.PrinterAudit
         }
 
         /// <summary>
-        /// Numbers the records by their position in the array Find returns, so three records get 0,
+        /// Numbers the records by their position in the group's array, so three records get 0,
         /// 1 and 2. Running it again writes the same numbers. There is no catch here, so a failure
-        /// escapes Execute.
+        /// escapes Collect.
         /// </summary>
         private void InjectAssertedMedia(PrinterAuditData printerAuditData)
         {
@@ -193,7 +193,7 @@ namespace App.PrinterAudit
         /// <summary>
         /// Groups records by two field values joined by a separator; values 3 and 1 give "3", the
         /// separator, then "1". Populate then picks at most one record per group. A new group
-        /// holding every record it did not pick is added to Root, and the source group itself is
+        /// holding every record it did not pick is added to Groups, and the source group itself is
         /// not changed.
         /// </summary>
         private void CreateCorrelatedAgentRecords(PrinterAuditData printerAuditData)
@@ -256,7 +256,7 @@ namespace App.PrinterAudit
         /// True only when the first field is set and the compared values lie within the two
         /// embedded bounds, both bounds inclusive. A value that is not a boxed int makes the cast
         /// throw InvalidCastException. CreateCorrelatedAgentRecords has no catch, so that exception
-        /// escapes Execute.
+        /// escapes Collect.
         /// </summary>
         private static bool IsValidLifeCyleUsedState(PrinterAuditData element)
         {

@@ -166,7 +166,7 @@ namespace App.PrinterAudit
                 finally
                 {
                     // The context is shared, so its retry count is restored in finally, even when
-                    // TryGet throws.
+                    // Get throws.
                     context.RetriesInt = retries;
                 }
             }

@@ -500,7 +500,7 @@ namespace App.PrinterAudit
                     {
                         try
                         {
-                            // The status is preset so that a GetExact that throws still leaves a
+                            // The status is preset so that a Get that throws still leaves a
                             // defined status for the checks below.
                             SnmpErrorStatus status = (SnmpErrorStatus)Constant(10468);
                             SnmpVariableWrapper variable = null;

@@ -73,7 +73,7 @@ namespace App.PrinterAudit
         }
 
         /// <summary>
-        /// Re-fetches only fields that HasData reports but that are null or a boxed int 0. A long 0
+        /// Re-fetches only fields that HasField reports but that are null or a boxed int 0. A long 0
         /// or a string "0" does not count.
         /// </summary>
         void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData data, int timeout, string deviceName, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
