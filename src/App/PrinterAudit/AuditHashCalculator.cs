@@ -1,6 +1,5 @@
 namespace App.PrinterAudit 
 {
-    using System.Xml.Serialization;
     using Zenvivia.Printing;
     
     
@@ -34,13 +33,13 @@ namespace App.PrinterAudit
             z = x * z + HashOf(fourthValue);
             z = x * z + HashOf(fifthValue);
             z = x * z + HashOf(sixthValue);
-            return ((object)z).ToString() ;
+            return z.ToString();
         }
 
         private int HashOf(object d) 
         {
             // Every null field hashes to the same fixed value from the table.
-            return d != null ? ((object)d).GetHashCode() : EmbeddedDataReader.ReadInt32(664);
+            return d != null ? d.GetHashCode() : EmbeddedDataReader.ReadInt32(664);
         }
     }
 }

@@ -826,7 +826,7 @@ namespace App.PrinterAudit
         /// </summary>
         private List<int> ReadAgentIndicesFromMIBWalk(ResolveContext context, string prefix)
         {
-            int x = 0;
+            int supplyIndex = 0;
             List<int> supplyIndices = new List<int>();
             string tableOid = StringTable.Lookup(2154);
             SnmpErrorStatus snmpErrorStatus;
@@ -875,9 +875,9 @@ namespace App.PrinterAudit
 
                     // A value that is not an integer still adds the fill value, so each list
                     // position stays matched to one table row.
-                    if (int.TryParse(Convert.ToString(snmpVariableWrapper.Data), out x))
+                    if (int.TryParse(Convert.ToString(snmpVariableWrapper.Data), out supplyIndex))
                     {
-                        supplyIndices.Add(x);
+                        supplyIndices.Add(supplyIndex);
                     }
                     else
                     {

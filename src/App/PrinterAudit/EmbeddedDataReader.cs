@@ -57,31 +57,31 @@ namespace App.PrinterAudit
 		/// </summary>
 		internal static void ReadBlock(Array arr, int start)
 		{
-			int num = 0;
+			int length = 0;
 			if ((resourceBytes[start] & 0x80) == 0)
 			{
-				num = (int)resourceBytes[start];
+				length = resourceBytes[start];
 				start++;
 			}
 			else if ((resourceBytes[start] & 0x40) == 0)
 			{
-				num = (int)((resourceBytes[start] & 0x7f) << 8);
-				num |= (int)resourceBytes[start + 1];
+				length = (resourceBytes[start] & 0x7f) << 8;
+				length |= resourceBytes[start + 1];
 				start += 2;
 			}
 			else
 			{
-				num = (int)((resourceBytes[start] & 0x3f) << 24);
-				num |= (int)resourceBytes[start + 1] << 16;
-				num |= (int)resourceBytes[start + 2] << 8;
-				num |= (int)resourceBytes[start + 3];
+				length = (resourceBytes[start] & 0x3f) << 24;
+				length |= resourceBytes[start + 1] << 16;
+				length |= resourceBytes[start + 2] << 8;
+				length |= resourceBytes[start + 3];
 				start += 4;
 			}
 
-			if (num < 1)
+			if (length < 1)
 				return;
 
-			Buffer.BlockCopy(resourceBytes, start, arr, 0, num);
+			Buffer.BlockCopy(resourceBytes, start, arr, 0, length);
 		}
 	}
 }

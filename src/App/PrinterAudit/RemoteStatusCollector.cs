@@ -101,7 +101,7 @@ namespace App.PrinterAudit
                         try
                         {
                             socket.Connect(context.Address, context.Port);
-                            socket.SendTimeout = timeout * 0x3e8;
+                            socket.SendTimeout = timeout * 1000;
                             // The mapped value multiplies SNMPTimeout. A non-numeric value throws
                             // here and skips all fields.
                             socket.ReceiveTimeout = Convert.ToInt32(context.SNMPTimeout * Convert.ToInt32(mapped));

@@ -37,7 +37,7 @@ namespace App.PrinterAudit
                 this.socket.Connect(context.Address, context.Port);
                 this.socket.SendTimeout = context.SNMPRetryCount;
                 // SNMPTimeout is multiplied by 1000 because ReceiveTimeout is in milliseconds.
-                this.socket.ReceiveTimeout = Convert.ToInt32(context.SNMPTimeout * 0x3e8);
+                this.socket.ReceiveTimeout = Convert.ToInt32(context.SNMPTimeout * 1000);
             }
             string[] parts = query.Split(new char[] { ',' });
             string key = "SNMPv2-MIB::sysObjectID" + parts[0];

@@ -14,28 +14,26 @@ namespace App.PrinterAudit
     /// </summary>
     internal sealed class WebValueResolver : ISnmpReader, System.IDisposable
     {
-        private CookieHttpClient proxyManager;
+        private CookieHttpClient httpClient;
         private readonly StringDictionary responseCache = new StringDictionary();
 
         internal static System.Collections.Hashtable ValueTable = (Hashtable)Zenvivia.Printing.PrintingUtil.LoadEmbeddedObject(Zenvivia.Printing.PrintingUtil.EmbeddedDataResourcePrefix + StringTable.Lookup(1624));
 
         public WebValueResolver() { }
 
-        object ISnmpReader.Read(ResolveContext instance, string oid, string tryOid, int timeoutMs)
+        object ISnmpReader.Read(ResolveContext context, string oid, string tryOid, int timeoutMs)
         {
             // These two OIDs are never resolved here.
             if (oid == StringTable.Lookup(210) || oid == StringTable.Lookup(1560))
                 return null;
 
-            var matchingOids = tryOid;
-
-            if (proxyManager == null)
-                proxyManager = new CookieHttpClient();
+            if (httpClient == null)
+                httpClient = new CookieHttpClient();
 
             // tryOid is split on a separator. At the count from the table one default index is
             // used. Otherwise one part holds a list of integers, and int.Parse throws on a
             // non-number, uncaught here.
-            var splitted = matchingOids.Split((char)EmbeddedDataReader.ReadInt32(712));
+            var splitted = tryOid.Split((char)EmbeddedDataReader.ReadInt32(712));
             var matchingPrinters = new Queue<int>();
 
             if (splitted.Length == EmbeddedDataReader.ReadInt32(720))
@@ -66,19 +64,19 @@ namespace App.PrinterAudit
                     // Earlier requests still run and their cookies reach later ones.
                     foreach (var path in pathsArray)
                     {
-                        string pp = string.Format(path, instance.Address, matchingPrinter);
-                        string result = responseCache[pp];
+                        string url = string.Format(path, context.Address, matchingPrinter);
+                        string result = responseCache[url];
 
                         if (result == null)
                         {
                             // A path with a second part sends that part as POST data.
-                            string[] arry = pp.Split((char)EmbeddedDataReader.ReadInt32(776));
-                            string d = arry.Length == EmbeddedDataReader.ReadInt32(780) ? arry[EmbeddedDataReader.ReadInt32(784)] : null;
+                            string[] parts = url.Split((char)EmbeddedDataReader.ReadInt32(776));
+                            string postData = parts.Length == EmbeddedDataReader.ReadInt32(780) ? parts[EmbeddedDataReader.ReadInt32(784)] : null;
 
-                            result = proxyManager.SendRequest(arry[EmbeddedDataReader.ReadInt32(788)], timeoutMs, d);
+                            result = httpClient.SendRequest(parts[EmbeddedDataReader.ReadInt32(788)], timeoutMs, postData);
                             // A null response is stored, but StringDictionary returns null for it
                             // too, so it is fetched again next time.
-                            responseCache[pp] = result;
+                            responseCache[url] = result;
                         }
 
                         loadedResult = result;

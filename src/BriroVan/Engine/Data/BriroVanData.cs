@@ -93,7 +93,7 @@ namespace BriroVan.Engine.Data
 
             this.DeviceStatus = ZENVIVIADeviceStatus.NewInstance();
             // The result is kept and applied only after the meters, supplies and alerts are built.
-            bool ds = DeviceStatus.PopulateDeviceStatus(auditData, dt);
+            bool statusPopulated = DeviceStatus.PopulateDeviceStatus(auditData, dt);
 
             // Each key becomes at most one entry. A name matching ZENVIVIAMeterNames wins over
             // ZENVIVIACoverageNames, and the page and tray keys below are considered only when
@@ -218,7 +218,7 @@ namespace BriroVan.Engine.Data
             }
             // Done last so that a failed status still lets meters, supplies and alerts through.
             // The device then serializes with a nil DeviceStatus.
-            if (ds == false)
+            if (!statusPopulated)
             {
                 DeviceStatus = null;
             }
