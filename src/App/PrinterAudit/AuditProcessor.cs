@@ -43,19 +43,19 @@ namespace App.PrinterAudit
         /// InjectAssertedMedia do not, so an error there stops the later passes and reaches the
         /// caller.
         /// </summary>
-        void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData printerAuditData, int timeout, string hostAddress, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
+        void IAuditHandler.Collect(ResolveContext context, string prefix, PrinterAuditData printerAuditData, int timeout, string model, string[] fieldOids, Dictionary<PrinterManager.RuntimeDataType, byte[]> runtimeData)
         {
-            List<int> ignoreValues = GetIgnoreValues(context, prefix, printerAuditData, hostAddress);
+            List<int> ignoreValues = GetIgnoreValues(context, prefix, printerAuditData, model);
 
             RemoveBadAffiliatedSuppliesAgent(printerAuditData);
 
-            AddMissingAgents(context, prefix, printerAuditData, ignoreValues, hostAddress);
+            AddMissingAgents(context, prefix, printerAuditData, ignoreValues, model);
 
             CreateCorrelatedAgentRecords(printerAuditData);
 
             PrepareAuditData(printerAuditData);
 
-            DeduplicateCorrelatedItems(hostAddress, printerAuditData);
+            DeduplicateCorrelatedItems(model, printerAuditData);
 
             // With no cartridge dictionary, the cartridge pass is skipped and the other passes run
             // as usual.
@@ -71,14 +71,14 @@ namespace App.PrinterAudit
         /// For each record in the group whose two descriptions differ at the start, ignoring case,
         /// stores a cleaned lower-case description in a third field.
         /// </summary>
-        private void DeduplicateCorrelatedItems(string ipAddress, PrinterAuditData printerAuditData)
+        private void DeduplicateCorrelatedItems(string model, PrinterAuditData printerAuditData)
         {
             PrinterAuditData[] records;
             try
             {
-                // Only host addresses containing the looked-up text get this pass. A null address
+                // Only models containing the looked-up text get this pass. A null model
                 // throws here, and the catch below turns the pass into a no-op.
-                if (!ipAddress.Contains(StringTable.Lookup(1653)))
+                if (!model.Contains(StringTable.Lookup(1653)))
                 {
                     return;
                 }
@@ -593,21 +593,21 @@ namespace App.PrinterAudit
         /// <summary>
         /// Matches the walked agent indices to the supply records by position, then fixes each
         /// record's index and level. The pass is skipped entirely for a matching device model or
-        /// one of the listed host texts. When the walk gives too few indices, SetMarkdbxType runs
+        /// one of the listed model texts. When the walk gives too few indices, SetMarkdbxType runs
         /// instead.
         /// </summary>
-        private void AddMissingAgents(ResolveContext context, string prefix, PrinterAuditData printerAuditData, List<int> agentIndexIgnorables, string hostAddress)
+        private void AddMissingAgents(ResolveContext context, string prefix, PrinterAuditData printerAuditData, List<int> agentIndexIgnorables, string model)
         {
             PrinterAuditData[] suppliesAgents;
 
-            if (PrintingUtil.MatchesDeviceModel(hostAddress, printerAuditData))
+            if (PrintingUtil.MatchesDeviceModel(model, printerAuditData))
             {
                 return;
             }
 
-            if (hostAddress.Contains(StringTable.Lookup(1926)) ||
-                hostAddress.Contains(StringTable.Lookup(1963)) ||
-                hostAddress.Contains(StringTable.Lookup(1998)))
+            if (model.Contains(StringTable.Lookup(1926)) ||
+                model.Contains(StringTable.Lookup(1963)) ||
+                model.Contains(StringTable.Lookup(1998)))
             {
                 return;
             }
@@ -616,7 +616,7 @@ namespace App.PrinterAudit
             {
                 try
                 {
-                    List<int> agentIndexReadables = ReadAgentIndices(context, prefix, suppliesAgents, hostAddress);
+                    List<int> agentIndexReadables = ReadAgentIndices(context, prefix, suppliesAgents, model);
 
                     if (agentIndexReadables != null && agentIndexReadables.Count > EmbeddedDataReader.ReadInt32(1356))
                     {
@@ -709,7 +709,7 @@ namespace App.PrinterAudit
                     else
                     {
                         // Runs only when the walk result is null or holds too few indices.
-                        SetMarkdbxType(suppliesAgents, hostAddress);
+                        SetMarkdbxType(suppliesAgents, model);
                     }
                 }
                 catch (System.Exception) { }
@@ -717,13 +717,13 @@ namespace App.PrinterAudit
         }
 
         /// <summary>
-        /// Acts only for host addresses with the looked-up text. It rewrites one field on agents
+        /// Acts only for models with the looked-up text. It rewrites one field on agents
         /// where another field equals an embedded value. An error stops the loop and keeps the
         /// writes made so far.
         /// </summary>
-        private void SetMarkdbxType(PrinterAuditData[] agents, string hostAddress)
+        private void SetMarkdbxType(PrinterAuditData[] agents, string model)
         {
-            if (hostAddress.Contains(StringTable.Lookup(2049)))
+            if (model.Contains(StringTable.Lookup(2049)))
             {
                 try
                 {
@@ -801,14 +801,14 @@ namespace App.PrinterAudit
         }
 
         /// <summary>
-        /// For the listed host texts, the list is padded with a fill value up to one entry per
+        /// For the listed model texts, the list is padded with a fill value up to one entry per
         /// record; it is never trimmed. Other hosts keep exactly what the walk returned.
         /// </summary>
-        private List<int> ReadAgentIndices(ResolveContext context, string prefix, PrinterAuditData[] agents, string hostAddress)
+        private List<int> ReadAgentIndices(ResolveContext context, string prefix, PrinterAuditData[] agents, string model)
         {
             List<int> agentIndices = ReadAgentIndicesFromMIBWalk(context, prefix);
 
-            if (hostAddress.Contains(StringTable.Lookup(2084)) || hostAddress.Contains(StringTable.Lookup(2119)))
+            if (model.Contains(StringTable.Lookup(2084)) || model.Contains(StringTable.Lookup(2119)))
             {
                 for (int i = agentIndices.Count; i < agents.Length; i++)
                 {
@@ -900,7 +900,7 @@ namespace App.PrinterAudit
         /// The same walk as ReadAgentIndicesFromMIBWalk over another table, done only when the
         /// agent group exists. Otherwise it returns an empty list, never null.
         /// </summary>
-        private List<int> GetIgnoreValues(ResolveContext context, string prefix, PrinterAuditData printerAuditData, string hostAddress)
+        private List<int> GetIgnoreValues(ResolveContext context, string prefix, PrinterAuditData printerAuditData, string model)
         {
             List<int> returnValue = new List<int>();
             PrinterAuditData[] agents;
@@ -969,9 +969,9 @@ namespace App.PrinterAudit
                 {
                 }
 
-                // Padded under the same host texts as ReadAgentIndices, so both lists reach the
+                // Padded under the same model texts as ReadAgentIndices, so both lists reach the
                 // record count together and AddMissingAgents finds an entry in each.
-                if (hostAddress.Contains(StringTable.Lookup(2084)) || hostAddress.Contains(StringTable.Lookup(2119)))
+                if (model.Contains(StringTable.Lookup(2084)) || model.Contains(StringTable.Lookup(2119)))
                 {
                     for (int i = returnValue.Count; i < agents.Length; i++)
                     {
