@@ -9,7 +9,7 @@ namespace Zenvivia.Printing
     public sealed partial class IPHelper
     {
         private static readonly string pattern;
-        private static readonly Regex rgx;
+        private static readonly Regex printerHostNameRegex;
 
         /// <summary>
         /// The fragments are joined with no separator. Each fragment that starts with '|' opens a
@@ -21,7 +21,7 @@ namespace Zenvivia.Printing
                 @"^([a-z0-9_\-]+\.)*?mucpdrint[0-9a-z]+", @"[a-z0-9.\-:]+$", @"|^([a-z0-9_\-]+\.)*?imu\-[0-9a-z]{1,6}", @"[a-z0-9.\-:]+$", @"|^([a-z0-9_\-]+\.)*?(bm|cem|ofp|les|tsl|mtm|in1|for)-[a-z0-9]{4,10}", @"[a-z0-9.\-:]+$"
              };
             pattern = string.Join("", parts);
-            rgx = new Regex(pattern);
+            printerHostNameRegex = new Regex(pattern);
         }
 
         public IPHelper()
@@ -46,7 +46,7 @@ namespace Zenvivia.Printing
                 }
                 return;
             }
-            if (rgx.IsMatch(expression))
+            if (printerHostNameRegex.IsMatch(expression))
             {
                 // A printer host name is one entry.
                 addresses.Add(expression, null);
@@ -67,7 +67,7 @@ namespace Zenvivia.Printing
                     {
                         string[] bounds = item.Split(new char[] { '-' });
                         uint first = Convert.ToUInt32(bounds[0]);
-                        for (uint value = first; value <= ((bounds.Length == 2) ? Convert.ToUInt32(bounds[1]) : first); value += (uint) 1)
+                        for (uint value = first; value <= ((bounds.Length == 2) ? Convert.ToUInt32(bounds[1]) : first); value++)
                         {
                             values[i].Add(value);
                         }
@@ -168,7 +168,7 @@ namespace Zenvivia.Printing
                     }
                 }
             }
-            if (rgx.IsMatch(expression))
+            if (printerHostNameRegex.IsMatch(expression))
             {
                 // A printer host name counts as one entry.
                 return count + 1L;
@@ -185,7 +185,7 @@ namespace Zenvivia.Printing
                     {
                         string[] bounds = item.Split(new char[] { '-' });
                         uint first = Convert.ToUInt32(bounds[0]);
-                        for (uint value = first; value <= ((bounds.Length == 2) ? Convert.ToUInt32(bounds[1]) : first); value += (uint) 1)
+                        for (uint value = first; value <= ((bounds.Length == 2) ? Convert.ToUInt32(bounds[1]) : first); value++)
                         {
                             values[i].Add(value);
                         }
