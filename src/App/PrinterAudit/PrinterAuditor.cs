@@ -182,7 +182,7 @@ namespace App.PrinterAudit
         /// <summary>
         /// A null counts as 0, and a non-int value throws on unboxing.
         /// </summary>
-        protected int getValue(PrinterAuditData auditData, AuditField field)
+        private int getValue(PrinterAuditData auditData, AuditField field)
         {
             return (int)(auditData[field] != null ? auditData[field] : 0);
         }
@@ -191,7 +191,7 @@ namespace App.PrinterAudit
         /// A zero is not written into a null field, so untouched counters stay null. Every other
         /// case stores the value.
         /// </summary>
-        protected void setValue(PrinterAuditData auditData, AuditField field, int value)
+        private void setValue(PrinterAuditData auditData, AuditField field, int value)
         {
             if (auditData[field] == null)
             {
